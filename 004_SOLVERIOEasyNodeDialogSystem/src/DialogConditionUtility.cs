@@ -11,7 +11,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
     {
         // Filters evaluable conditions and evaluates the rest according to "and"/"or" logic.
         public static bool EvaluateWithAndOrLogic<T>(
-            IReadOnlyList<T> conditions,
+            this IReadOnlyList<T> conditions,
             bool isAndLogic,
             Func<T, bool> isEvaluable,
             Func<T, bool> evaluate)
@@ -77,12 +77,12 @@ namespace SOLVERIO.EasyNodeDialogSystem
         {
             switch (op)
             {
-                case ConditionOperator.Equal: return value.CompareTo(target) == 0;
-                case ConditionOperator.NotEqual: return value.CompareTo(target) != 0;
-                case ConditionOperator.Greater: return value.CompareTo(target) > 0;
-                case ConditionOperator.Less: return value.CompareTo(target) < 0;
-                case ConditionOperator.GreaterOrEqual: return value.CompareTo(target) >= 0;
-                case ConditionOperator.LessOrEqual: return value.CompareTo(target) <= 0;
+                case ConditionOperator.Equals: return value.CompareTo(target) == 0;
+                case ConditionOperator.NotEquals: return value.CompareTo(target) != 0;
+                case ConditionOperator.GreaterThan: return value.CompareTo(target) > 0;
+                case ConditionOperator.LessThan: return value.CompareTo(target) < 0;
+                case ConditionOperator.GreaterThanOrEquals: return value.CompareTo(target) >= 0;
+                case ConditionOperator.LessThanOrEquals: return value.CompareTo(target) <= 0;
             }
 
             // An unknown operator logs a warning and fails the condition.

@@ -578,7 +578,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
             string text = lineData.GetTextForLanguage(languageCode);
             string speakerName = lineData.GetSayerNameForLanguage(languageCode);
             // Handlers always receive a non-null action list.
-            IReadOnlyList<CharacterActionData> actions = lineData.CharacterActions ?? Array.Empty<CharacterActionData>();
+            IReadOnlyList<CharacterActionData> actions = (IReadOnlyList<CharacterActionData>)lineData.CharacterActions ?? Array.Empty<CharacterActionData>();
             string dialogName = "";
             string nodeId = "";
             if (_currentDialog != null)

@@ -567,7 +567,7 @@ namespace NORDERIA.Interactions
             }
 
             bool hasInteraction = _currentHover.HasInteraction(selectedCursor);
-            cursorManager.SetHoverState(hasInteraction ? CursorHoverState.Available : CursorHoverState.Unavailable);
+            cursorManager.SetHoverState(hasInteraction ? CursorHoverState.Available : CursorHoverState.NotAvailable);
         }
 
         private void UpdateHover(HotspotController hovered, Vector2 screenPos, bool overUI, bool hasSelectedItem)

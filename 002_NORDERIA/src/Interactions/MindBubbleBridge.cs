@@ -62,8 +62,7 @@ namespace NORDERIA.Interactions
             mindBubble.Show(
                 message: message,
                 duration: duration,
-                anchor: anchor,
-                style: null);
+                anchorNormal: anchor);
         }
     }
 }

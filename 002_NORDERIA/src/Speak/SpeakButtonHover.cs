@@ -29,7 +29,7 @@ namespace NORDERIA.Speak
             // enter cursor nor the exit cursor is applied.
             if (cursor.IsPaused) return;
 
-            cursor.SetOverrideCursor(cursorType, forceNow: true);
+            cursor.SetOverrideCursor(cursorType, useGlow: true);
         }
 
         public void OnPointerExit(PointerEventData eventData)
@@ -43,7 +43,7 @@ namespace NORDERIA.Speak
 
             // Exit always goes back to Talk, not to whatever cursor was shown before enter. Enter
             // forces the change and exit does not.
-            cursor.SetOverrideCursor(CursorType.Talk, forceNow: false);
+            cursor.SetOverrideCursor(CursorType.Talk, useGlow: false);
         }
 
         private static CursorManager GetCursorManager()

@@ -65,7 +65,7 @@ namespace NORDERIA.Speak
             // Unlike SpeakButtonHover, the hover events below are raised even when the cursor
             // manager is missing or paused. Only the cursor change is skipped.
             if (cursorMgr != null && cursorMgr.IsValid && !cursorMgr.IsPaused)
-                cursorMgr.SetOverrideCursor(CursorType.Talk, forceNow: true);
+                cursorMgr.SetOverrideCursor(CursorType.Talk, useGlow: true);
             OnHoverEnter?.Invoke(_index);
         }
 
@@ -75,7 +75,7 @@ namespace NORDERIA.Speak
                 Debug.Log($"[SpeakOptionButton] Hover exit (index={_index}).");
             CursorManager cursorMgr = GetCursorManager();
             if (cursorMgr != null && cursorMgr.IsValid && !cursorMgr.IsPaused)
-                cursorMgr.SetOverrideCursor(CursorType.Talk, forceNow: false);
+                cursorMgr.SetOverrideCursor(CursorType.Talk, useGlow: false);
             OnHoverExit?.Invoke(_index);
         }
 

@@ -279,7 +279,7 @@ namespace NORDERIA.Speak
                 root.MsgMaster.ShowToastFromId(
                     "speak",
                     "nothing_to_say",
-                    overrideSeconds: -1f,
+                    duration: -1f,
                     priority: MessagePriority.Normal);
                 return;
             }

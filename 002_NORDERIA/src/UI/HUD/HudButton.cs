@@ -78,7 +78,7 @@ namespace NORDERIA.UI.HUD
             {
                 // Forces the Action cursor only while the pointer is over the button. Exit clears
                 // the override by passing null.
-                _cursorManager.SetOverrideCursor(CursorType.Action, resetCursor: true);
+                _cursorManager.SetOverrideCursor(CursorType.Action, useGlow: true);
                 if (debugLogs) Debug.Log($"[HudButton] Hover enter: override Action en '{name}'.");
             }
         }
@@ -91,7 +91,7 @@ namespace NORDERIA.UI.HUD
 
             if (_cursorManager != null && _cursorManager.IsValid)
             {
-                _cursorManager.SetOverrideCursor(null, resetCursor: true);
+                _cursorManager.SetOverrideCursor(null, useGlow: true);
                 if (debugLogs) Debug.Log($"[HudButton] Hover exit: override quitado en '{name}'.");
             }
         }

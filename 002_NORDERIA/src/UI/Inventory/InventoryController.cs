@@ -439,7 +439,7 @@ namespace NORDERIA.UI.Inventory
             if (!autoOpenOnItemAdded) return;
             if (IsOpen) return;
             // Auto-open only starts from a closed panel in the Normal gameplay state.
-            if (_gameplayContext != null && _gameplayContext.Current != GameplayState.Normal) return;
+            if (_gameplayContext != null && _gameplayContext.Current != GameplayContext.World) return;
             // A new pickup restarts the delay. With openDelaySeconds 1.0, two pickups 0.5 s apart
             // open the panel 1.0 s after the second one.
             if (_autoOpenRoutine != null)
@@ -459,7 +459,7 @@ namespace NORDERIA.UI.Inventory
             _autoOpenRoutine = null;
             if (IsOpen) yield break;
             // The gameplay state may have left Normal during the delay.
-            if (_gameplayContext != null && _gameplayContext.Current != GameplayState.Normal) yield break;
+            if (_gameplayContext != null && _gameplayContext.Current != GameplayContext.World) yield break;
             OpenAutomatically();
         }
         private void HandleSelectionChanged(string selectedId)

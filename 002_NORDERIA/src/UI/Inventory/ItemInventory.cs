@@ -111,7 +111,7 @@ namespace NORDERIA.UI.Inventory
 
             // Hover sobre slot: se quita cualquier override de cursor.
             if (_cursorManager != null && _cursorManager.IsValid)
-                _cursorManager.SetOverrideCursor(null, resetCursor: true);
+                _cursorManager.SetOverrideCursor(null, useGlow: true);
 
             ShowHoverLabel(eventData.position);
 
