@@ -35,6 +35,8 @@ namespace NORDERIA.UI.Bloc
         {
             if (closeButton != null)
                 closeButton.onClick.AddListener(OnCloseButtonClicked);
+            if (clickOutsideCloser != null)
+                clickOutsideCloser.Setup(windowRoot, Close);
         }
 
         private void OnDestroy()
