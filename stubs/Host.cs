@@ -33,6 +33,9 @@ namespace UnityStandIn
         // 0 left, 1 right, 2 middle.
         public static void SetMouseButton(int button, bool pressed) => InputState.SetMouseButton(button, pressed);
 
+        // The texture the game last gave Cursor.SetCursor (null: the system cursor).
+        public static Texture2D CursorTexture => Cursor.Texture;
+
         public static void SendMessage(GameObject target, string message, object argument = null)
         {
             foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
@@ -47,6 +50,7 @@ namespace UnityStandIn
             World.Reset();
             InputState.Reset();
             PlayerPrefs.Reset();
+            Cursor.Texture = null;
             UnityEngine.Localization.Settings.LocalizationSettings.Reset();
         }
     }

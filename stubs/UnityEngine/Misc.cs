@@ -72,7 +72,10 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
 
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+        // The texture last set, which the host reads (the OS cursor has no getter in Unity).
+        internal static Texture2D Texture;
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => Texture = texture;
     }
 
     public class Renderer : Component

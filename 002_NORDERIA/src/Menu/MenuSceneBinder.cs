@@ -2,15 +2,18 @@ using UnityEngine;
 using NORDERIA.Bootstrap;
 using NORDERIA.Friends.UI;
 using NORDERIA.UI;
+using NORDERIA.UI.Cursor;
 
 namespace NORDERIA.Menu
 {
     /// <summary>
-    /// Entrega al MenuFlowController de AppRoot el toast y los popups de esta escena.
+    /// Entrega al MenuFlowController de AppRoot el toast y los popups de esta escena, y al
+    /// CursorManager su contexto de menú.
     /// </summary>
     public sealed class MenuSceneBinder : MonoBehaviour
     {
         [Header("Escena")]
+        [SerializeField] private MenuContext menuContext;
         [SerializeField] private ToastView toast;
         [SerializeField] private FriendsPopupController friendsPopup;
 
@@ -26,6 +29,12 @@ namespace NORDERIA.Menu
             }
 
             AppRoot.Instance.MenuFlow.BindScene(toast, friendsPopup);
+
+            // El cursor sigue el contexto de menú de la escena (menús fuera o dentro de partida).
+            if (AppRoot.Instance.CursorManager != null)
+            {
+                AppRoot.Instance.CursorManager.SetContext(menuContext == MenuContext.InGame ? CursorContext.InGame : CursorContext.OutGame);
+            }
         }
     }
 }

@@ -196,7 +196,8 @@ namespace NORDERIA.Speak
         {
             if (!_isActive) return;
             _adapter?.Cancel();
-            CloseSession();
+            // The adapter's cancel path may already have closed the session through NotifyEnded.
+            if (_isActive) CloseSession();
         }
 
         public void NotifyEnded()

@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
+using NORDERIA.Bootstrap;
 using NORDERIA.GameState;
 
 namespace NORDERIA.UI.HUD
@@ -31,8 +32,23 @@ namespace NORDERIA.UI.HUD
             _image = GetComponent<Image>();
         }
 
+        private GameClock _clock;
+
+        /// <summary>
+        /// Follows AppRoot's clock: its current state now and every change after.
+        /// </summary>
+        private void OnEnable()
+        {
+            _clock = AppRoot.Exists ? AppRoot.Instance.GameClock : null;
+            if (_clock == null) return;
+            _clock.OnTimeStateChanged += SetTimeState;
+            SetTimeState(_clock.CurrentTimeState);
+        }
+
         private void OnDisable()
         {
+            if (_clock != null) _clock.OnTimeStateChanged -= SetTimeState;
+            _clock = null;
             StopBlink();
         }
 

@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using NORDERIA.Bootstrap;
+using NORDERIA.Gameplay;
+using NORDERIA.GameState;
+using NORDERIA.Input;
+using NORDERIA.UI.Cursor;
+using NORDERIA.UI.HUD;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Norderia.Tests
+{
+    /// <summary>
+    /// Job 18: HUD buttons, the gameplay context with its bindings to the cursor, and the world
+    /// input gate.
+    /// </summary>
+    public sealed class HudTests : Scene
+    {
+        private static readonly Sprite Normal = new Sprite { name = "normal" }, Hover = new Sprite { name = "hover" }, InUse = new Sprite { name = "inUse" };
+
+        private static PointerEventData Pointer(PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
+            new PointerEventData(EventSystem.current) { button = button };
+
+        private static HudButton HudButtonScene(bool clickable = true)
+        {
+            var go = new GameObject("HudInventoryButton", typeof(RectTransform));
+            go.SetActive(false);
+            HudButton button = go.AddComponent<HudButton>();
+            Set(button, "isClickable", clickable);
+            Set(button, "spriteNormal", Normal);
+            Set(button, "spriteHover", Hover);
+            Set(button, "spriteInUse", InUse);
+            go.SetActive(true);
+            return button;
+        }
+
+        [Fact]
+        public void HudButton_HoverShowsItsSpriteAndTheActionCursor_InUseWins_ClickIsRaised()
+        {
+            AppRoot root = Boot();
+            CursorManager cursor = root.CursorManager;
+            cursor.SetContext(CursorContext.InGame);
+            cursor.CycleCursor(1);
+            HudButton button = HudButtonScene();
+            Image image = button.GetComponent<Image>();
+            int clicks = 0;
+            button.OnClick += () => clicks++;
+            Assert.Equal(Normal, image.sprite);
+
+            button.OnPointerEnter(Pointer());
+            Assert.Equal(Hover, image.sprite);
+            Assert.Equal(CursorType.Action, cursor.CurrentVisualCursor);
+
+            button.SetInUse(true);
+            Assert.Equal(InUse, image.sprite);
+            button.OnPointerClick(Pointer());
+            button.OnPointerClick(Pointer(PointerEventData.InputButton.Right));
+            Assert.Equal(1, clicks);
+
+            button.OnPointerExit(Pointer());
+            Assert.Equal(InUse, image.sprite);
+            Assert.Equal(CursorType.Perceive, cursor.CurrentVisualCursor);
+            button.SetInUse(false);
+            Assert.Equal(Normal, image.sprite);
+        }
+
+        [Fact]
+        public void NotClickableHudButton_IgnoresHoverAndClicks()
+        {
+            AppRoot root = Boot();
+            root.CursorManager.SetContext(CursorContext.InGame);
+            root.CursorManager.CycleCursor(1);
+            HudButton button = HudButtonScene(clickable: false);
+            int clicks = 0;
+            button.OnClick += () => clicks++;
+
+            button.OnPointerEnter(Pointer());
+            button.OnPointerClick(Pointer());
+
+            Assert.Equal(Normal, button.GetComponent<Image>().sprite);
+            Assert.Equal(CursorType.Perceive, root.CursorManager.CurrentVisualCursor);
+            Assert.Equal(0, clicks);
+        }
+
+        [Fact]
+        public void ContextBindings_ForceWorldOnEnable_ThenCarryEachContextChangeToTheCursor()
+        {
+            AppRoot root = Boot();
+            GameplayContextController context = root.GameplayContext;
+            context.TrySetContext(GameplayContext.Bloc);
+            root.CursorManager.SetGameplayContext(GameplayContext.Bloc);
+            root.CursorManager.SetOverrideCursor(CursorType.Talk);
+            Time.timeScale = 0f;
+
+            var bindings = new GameObject("GameplayContextBindings").AddComponent<GameplayContextBindings>();
+            Assert.Equal(GameplayContext.World, context.Current);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(GameplayContext.World, root.CursorManager.CurrentGameplayContext);
+            Assert.Equal(CursorType.Action, root.CursorManager.CurrentVisualCursor);
+
+            context.TrySetContext(GameplayContext.Pause);
+            Assert.True(root.CursorManager.IsPaused);
+            Assert.Equal(CursorType.Pause, root.CursorManager.CurrentVisualCursor);
+            context.TrySetContext(GameplayContext.World);
+            Assert.Equal(GameplayContext.World, root.CursorManager.CurrentGameplayContext);
+
+            bindings.enabled = false;
+            context.TrySetContext(GameplayContext.Dialogue);
+            Assert.Equal(GameplayContext.World, root.CursorManager.CurrentGameplayContext);
+        }
+
+        [Theory]
+        [InlineData(GameplayContext.World, GameplayContext.Bloc, true)]
+        [InlineData(GameplayContext.World, GameplayContext.Pause, true)]
+        [InlineData(GameplayContext.World, GameplayContext.Dialogue, true)]
+        [InlineData(GameplayContext.World, GameplayContext.World, false)]
+        [InlineData(GameplayContext.Bloc, GameplayContext.World, true)]
+        [InlineData(GameplayContext.Bloc, GameplayContext.Dialogue, true)]
+        [InlineData(GameplayContext.Bloc, GameplayContext.Pause, false)]
+        [InlineData(GameplayContext.Pause, GameplayContext.World, true)]
+        [InlineData(GameplayContext.Pause, GameplayContext.Bloc, false)]
+        [InlineData(GameplayContext.Pause, GameplayContext.Dialogue, false)]
+        [InlineData(GameplayContext.Dialogue, GameplayContext.World, true)]
+        [InlineData(GameplayContext.Dialogue, GameplayContext.Bloc, true)]
+        [InlineData(GameplayContext.Dialogue, GameplayContext.Pause, false)]
+        public void ContextTransitions_FollowTheTable(GameplayContext from, GameplayContext to, bool allowed)
+        {
+            GameplayContextController context = Boot().GameplayContext;
+            context.TrySetContext(from);
+            var changes = new List<(GameplayContext, GameplayContext)>();
+            context.OnContextChanged += (a, b) => changes.Add((a, b));
+
+            Assert.Equal(allowed, context.TrySetContext(to));
+
+            Assert.Equal(allowed ? to : from, context.Current);
+            Assert.Equal(allowed ? new[] { (from, to) } : new (GameplayContext, GameplayContext)[0], changes);
+        }
+
+        [Fact]
+        public void ForceWorld_LeavesAnyContext_WithOneChangeEvent()
+        {
+            GameplayContextController context = Boot().GameplayContext;
+            context.TrySetContext(GameplayContext.Pause);
+            int changes = 0;
+            context.OnContextChanged += (_, _) => changes++;
+
+            context.ForceWorld();
+            context.ForceWorld();
+
+            Assert.Equal(GameplayContext.World, context.Current);
+            Assert.Equal(1, changes);
+        }
+
+        private sealed class GateProbe : MonoBehaviour
+        {
+            public WorldInputGate Gate;
+            public bool ConsumeNow;
+            public List<bool> Seen = new List<bool>();
+
+            private void Update()
+            {
+                Seen.Add(Gate.CanProcessWorldInput);
+                if (ConsumeNow) { Gate.ConsumeNextInput(); ConsumeNow = false; }
+            }
+        }
+
+        [Fact]
+        public void WorldInputGate_BlocksWorldInputOnlyUntilTheEndOfTheFrame()
+        {
+            var go = new GameObject("WorldInputGate");
+            WorldInputGate gate = go.AddComponent<WorldInputGate>();
+            GateProbe probe = go.AddComponent<GateProbe>();
+            probe.Gate = gate;
+            Frames(1);
+
+            gate.ConsumeNextInput();
+            Assert.False(gate.CanProcessWorldInput);
+            Frames(1);
+            probe.ConsumeNow = true;
+            Frames(1);
+
+            Assert.Equal(new[] { true, false, true }, probe.Seen);
+            Assert.True(gate.CanProcessWorldInput);
+        }
+    }
+}
