@@ -34,7 +34,6 @@ namespace UnityEngine.EventSystems
 
         public InputButton button { get; set; }
 
-        public RaycastResult pointerCurrentRaycast { get; set; }
     }
 
     public interface IPointerEnterHandler

@@ -28,7 +28,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
 
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 

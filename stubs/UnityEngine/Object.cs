@@ -24,7 +24,6 @@ namespace UnityEngine
             set => _name = value ?? "";
         }
 
-        public int GetInstanceID() => _instanceId;
 
         private static bool IsNull(Object o) => ReferenceEquals(o, null) || o.IsDestroyed;
 
