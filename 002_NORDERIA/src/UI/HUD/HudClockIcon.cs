@@ -27,12 +27,12 @@ namespace NORDERIA.UI.HUD
         /// </summary>
         private TimeState _currentState = TimeState.Normal;
 
+        private GameClock _clock;
+
         private void Awake()
         {
             _image = GetComponent<Image>();
         }
-
-        private GameClock _clock;
 
         /// <summary>
         /// Follows AppRoot's clock: its current state now and every change after.
