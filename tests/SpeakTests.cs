@@ -12,6 +12,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityStandIn;
 using Xunit;
 
 namespace Norderia.Tests
@@ -24,6 +25,7 @@ namespace Norderia.Tests
     public sealed class SpeakTests : Scene
     {
         private AppRoot _root;
+        private DialogRunner _runner;
         private MindBubble _npcBubble, _chavalBubble;
         private SpeakBox _box;
         private Transform _options;
@@ -40,19 +42,12 @@ namespace Norderia.Tests
             LeftClickAt(new Vector2(960f, 540f));
         }
 
-        private SpeakHotspotEvent BuildScene(DialogDatabase db, string initiator = "Guitarrista", string forceSpeakText = null, SpeakOrigin origin = SpeakOrigin.World)
+        private SpeakHotspotEvent BuildScene(DialogDatabase db, string initiator = "Guitarrista", string forceSpeakText = null, SpeakOrigin origin = SpeakOrigin.World, bool autoAdvance = true)
         {
             _root = Boot();
-            DialogRunner runner = DialogRunnerFor(db);
+            _chavalBubble = HotspotTests.GameplayScene().Bubble;
+            _runner = DialogRunnerFor(db);
 
-            var chaval = new GameObject("Chaval");
-            chaval.SetActive(false);
-            var head = new GameObject("AnchorHead").transform;
-            head.SetParent(chaval.transform);
-            Set(chaval.AddComponent<ClickToMoveController>(), "headAnchor", head);
-            chaval.SetActive(true);
-
-            _chavalBubble = MindBubbleUi("UI_Gameplay");
             _npcBubble = MindBubbleUi("NpcBubble");
             var npc = new GameObject("Guitarrista");
             npc.SetActive(false);
@@ -67,9 +62,10 @@ namespace Norderia.Tests
             var manager = new GameObject("SpeakManager");
             manager.SetActive(false);
             SpeakAdapter adapter = manager.AddComponent<SpeakAdapter>();
-            Set(adapter, "runner", runner);
+            Set(adapter, "runner", _runner);
             Set(adapter, "chavalBubble", _chavalBubble);
             Set(adapter, "bubbles", new List<SpeakBubble> { speakBubble });
+            Set(adapter, "useAutoAdvance", autoAdvance);
             manager.SetActive(true);
 
             // UI_Speak: the box is disabled between dialogues.
@@ -98,14 +94,21 @@ namespace Norderia.Tests
             ui.AddComponent<SpeakInput>();
             ui.SetActive(true);
 
-            var hotspot = new GameObject("Hotspot_Guitarrista");
-            hotspot.SetActive(false);
-            SpeakHotspotEvent talk = hotspot.AddComponent<SpeakHotspotEvent>();
-            Set(talk, "initiator", initiator);
-            Set(talk, "forceSpeakText", forceSpeakText);
-            Set(talk, "origin", origin);
+            GameObject hotspot = HotspotTests.HotspotObject("Hotspot_Guitarrista", 3f);
+            SpeakHotspotEvent talk = Wire<SpeakHotspotEvent>(hotspot, ("initiator", initiator), ("forceSpeakText", forceSpeakText), ("origin", origin));
+            Wire<HotspotController>(hotspot, ("descriptionText", "Guitarrista"), ("talkEventBehaviour", talk));
             hotspot.SetActive(true);
             return talk;
+        }
+
+        /// <summary>The Talk cursor (one scroll down) and a click on the guitarist; Chaval walks to him first.</summary>
+        private static void TalkClick()
+        {
+            Host.SetMousePosition(HotspotTests.ScreenOf(3f, 0f));
+            Host.SetMouseScroll(new Vector2(0f, -1f));
+            Frames(2);
+            LeftClickAt(HotspotTests.ScreenOf(3f, 0f));
+            Frames(120);
         }
 
         private static DialogDatabase GuitaristTalk() => DialogDb(new[]
@@ -121,14 +124,12 @@ namespace Norderia.Tests
         [Fact]
         public void TalkHotspot_RunsTheDialogOnTheBubblesAndSpeakBox_ThenReturnsToWorld()
         {
-            SpeakHotspotEvent talk = BuildScene(GuitaristTalk());
+            BuildScene(GuitaristTalk());
 
-            talk.Execute(new HotspotEventContext { Cursor = CursorType.Talk });
+            TalkClick();
             Assert.Equal(GameplayContext.Dialogue, _root.GameplayContext.Current);
             Assert.Equal(CursorType.Talk, _root.CursorManager.CurrentVisualCursor);
             Assert.True(_box.gameObject.activeSelf);
-
-            Frames(30);
             Assert.Equal("Hola, chaval.", TextOf(_npcBubble));
 
             Advance();
@@ -146,9 +147,59 @@ namespace Norderia.Tests
 
             Advance();
             Assert.Equal(GameplayContext.World, _root.GameplayContext.Current);
-            Assert.Equal(CursorType.Action, _root.CursorManager.CurrentVisualCursor);
+            Assert.Equal(GameplayContext.World, _root.CursorManager.CurrentGameplayContext);
             Assert.False(_box.gameObject.activeSelf);
             Assert.False(_npcBubble.IsOpen);
+        }
+
+        private static DialogDatabase ChavalAnswersAfterTheChoice() => DialogDb(new[]
+        {
+            Dialog("Guitarrista_2", "Guitarrista",
+                Begin("n1"),
+                Say("n1", "¿Vuelves mañana?", "n2", "Guitarrista"),
+                Ask("n2", Opt("Vale", "n3")),
+                Say("n3", "Mañana vuelvo, entonces.", "n4", "Chaval"),
+                Say("n4", "Hasta mañana.", null, "Guitarrista"))
+        });
+
+        [Fact]
+        public void ChavalLineAfterAChoice_TheTalkPlaysToItsEnd()
+        {
+            BuildScene(ChavalAnswersAfterTheChoice());
+            TalkClick();
+            Advance();
+            Press(Options[0].GetComponent<Button>());
+            Frames(30);
+            Assert.Equal("Mañana vuelvo, entonces.", TextOf(_chavalBubble));
+
+            Advance();
+            Assert.Equal("Hasta mañana.", TextOf(_npcBubble));
+            Assert.True(_root.SpeakService.IsActive);
+
+            Advance();
+            Assert.False(_runner.IsTalking);
+            Assert.False(_root.SpeakService.IsActive);
+            Assert.Equal(GameplayContext.World, _root.GameplayContext.Current);
+        }
+
+        [Fact]
+        public void WithoutAutoAdvance_EachClickAdvancesOneLine()
+        {
+            BuildScene(ChavalAnswersAfterTheChoice(), autoAdvance: false);
+            TalkClick();
+            Frames(600);
+            Assert.Equal("¿Vuelves mañana?", TextOf(_npcBubble));
+
+            Advance();
+            Press(Options[0].GetComponent<Button>());
+            Frames(30);
+            Advance();
+            Assert.Equal("Hasta mañana.", TextOf(_npcBubble));
+            Frames(600);
+            Assert.True(_root.SpeakService.IsActive);
+
+            Advance();
+            Assert.Equal(GameplayContext.World, _root.GameplayContext.Current);
         }
 
         [Fact]

@@ -138,11 +138,6 @@ namespace NORDERIA.Speak
 
         private void Update()
         {
-            if (!useAutoAdvance)
-            {
-                return;
-            }
-
             if (!_linePending)
             {
                 return;
@@ -156,12 +151,16 @@ namespace NORDERIA.Speak
                 return;
             }
 
-            // Presentation-ready is reported once per line. Because Update returns early without
-            // auto-advance, it is only sent when useAutoAdvance is true.
+            // Presentation-ready is reported once per line, with or without auto-advance.
             if (!_linePresented)
             {
                 _linePresented = true;
                 NotifyLinePresentationReady();
+            }
+
+            if (!useAutoAdvance)
+            {
+                return;
             }
 
             // Unscaled time keeps the countdown running when timeScale is 0.
@@ -365,11 +364,13 @@ namespace NORDERIA.Speak
         {
             if (line == null) return;
 
-            // Chaval lines skip the choice pause and go straight to the MindBubble. They are not
-            // reported through NotifyLine.
+            // Chaval lines skip the choice pause and go straight to the MindBubble. Reporting them
+            // through NotifyLine ends the wait after a choice.
             if (line.SpeakerKey == chavalSpeakerKey)
             {
+                _awaitingLineAfterChoice = false;
                 ShowChavalLine(line.Text);
+                _service?.NotifyLine(line.SpeakerKey, line.Text);
                 return;
             }
 
