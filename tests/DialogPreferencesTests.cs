@@ -46,6 +46,24 @@ namespace Norderia.Tests
             Assert.Equal("de", Preferences().CurrentLanguage);
         }
 
+        [Fact]
+        public void A_saved_language_the_database_does_not_list_falls_back_once_the_database_registers()
+        {
+            PlayerPrefs.SetString(DialogPreferences.LANGUAGE_PLAYER_PREFS_KEY, "ru");
+            DialogPreferences prefs = Preferences();
+            DialogDatabase db = DialogDb(new[] { Dialog("D", "Ann", Begin("l"), Say("l", "Hello")) });
+            db.AvailableLanguages = new List<string> { "en", "es" };
+            DialogRunner runner = DialogRunnerFor(db);
+            DialogUi ui = DialogWindowScene();
+            Frames(1);
+
+            runner.TryStartDialogForInitiator("Ann");
+            Frames(20, 0.1f);
+
+            Assert.Equal("en", prefs.CurrentLanguage);
+            Assert.Equal("Hello", ui.Text.text);
+        }
+
         [Theory]
         [InlineData("ru,en", "de", "en")]
         [InlineData("ru,de", "fr", "ru")]

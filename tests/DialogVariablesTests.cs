@@ -56,6 +56,19 @@ namespace Norderia.Tests
         }
 
         [Fact]
+        public void DialogSave_with_autosave_on_saves_when_a_dialog_is_cancelled()
+        {
+            DialogRunner runner = Shop();
+            new GameObject("DialogSave").AddComponent<DialogSave>().Configure(false, true);
+            Frames(1);
+            runner.TryStartDialogForInitiator("Trader");
+
+            runner.CancelDialog();
+
+            Assert.True(File.Exists(SavePath));
+        }
+
+        [Fact]
         public void With_its_flags_off_DialogSave_neither_loads_nor_saves_until_autosave_is_configured_on()
         {
             WriteSave("{\"intVars\":[{\"k\":\"coins\",\"v\":7}]}");

@@ -201,6 +201,20 @@ namespace Norderia.Tests
         }
 
         [Fact]
+        public void PickingAnotherItemWhileOneIsHeldTakesTheNewItemsCursor()
+        {
+            GameScene(true, "cassette", "pick");
+            Set(Service.Catalog.Get("pick"), "cursorTexture", new Texture2D { name = "pick_cursor" });
+            _inventory.Open();
+            Pick(Slots[0]);
+
+            Pick(Slots[1]);
+
+            Assert.Equal("pick", Service.SelectedItemId);
+            Assert.Equal("pick_cursor", Host.CursorTexture?.name);
+        }
+
+        [Fact]
         public void PanelOpenWithoutAutoCloseReopensAfterASceneChange()
         {
             Gameplay g = GameScene(true, "pick");

@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Text.Json;
 using NORDERIA.Bootstrap;
-using NORDERIA.Friends.UI;
 using NORDERIA.Gameplay;
 using NORDERIA.GameState;
 using NORDERIA.Menu;
@@ -20,14 +19,14 @@ namespace Norderia.Tests
     public class SaveTests : Scene
     {
         private TMP_Text _toastText;
-        private GameObject _friendsPanel;
+        private GameObject _othersPanel;
 
         private static AppRoot App => AppRoot.Instance;
 
         private string SlotPath(string friendId, int slot) =>
             Path.Combine(DataPath, "friends", friendId, "saves", $"slot_{slot:00}.json");
 
-        /// <summary>Boots with one profile and loads a scene holding the toast and (closed) friends popup.</summary>
+        /// <summary>Boots with one profile and loads a scene holding the toast and (closed) Others menu panel.</summary>
         private string GameScene(string scene = "Game_Empty")
         {
             Boot();
@@ -35,11 +34,9 @@ namespace Norderia.Tests
             SceneManager.LoadScene(scene);
             _toastText = Ui("Text").AddComponent<TMP_Text>();
             var toast = Wire<ToastView>(Ui("Toast"), ("text", _toastText));
-            var popupGo = Ui("Popup_Friends");
-            _friendsPanel = Ui("Panel", popupGo.transform);
-            _friendsPanel.SetActive(false);
-            var popup = Wire<FriendsPopupController>(popupGo, ("panelRoot", _friendsPanel));
-            Wire<MenuSceneBinder>(new GameObject("MenuSceneBinder"), ("toast", toast), ("friendsPopup", popup));
+            _othersPanel = Ui("Panel_Others");
+            _othersPanel.SetActive(false);
+            Wire<MenuSceneBinder>(new GameObject("MenuSceneBinder"), ("toast", toast), ("othersPanel", _othersPanel));
             Frames(1);
             return App.Friends.ActiveFriendId;
         }
@@ -70,12 +67,12 @@ namespace Norderia.Tests
         [Theory]
         [InlineData("MainMenu", "")]
         [InlineData("Bootstrap", "")]
-        [InlineData("Game_Empty", "friends popup open")]
+        [InlineData("Game_Empty", "others menu open")]
         [InlineData("Game_Empty", "dialogue")]
         public void F5IsRefusedInMenusWithOtherMenusOpenAndDuringDialogue(string scene, string situation)
         {
             string id = GameScene(scene);
-            if (situation == "friends popup open") _friendsPanel.SetActive(true);
+            if (situation == "others menu open") _othersPanel.SetActive(true);
             if (situation == "dialogue") Assert.True(App.GameplayContext.TrySetContext(GameplayContext.Dialogue));
 
             PressKey(Key.F5);

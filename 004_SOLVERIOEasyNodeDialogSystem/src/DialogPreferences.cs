@@ -87,10 +87,11 @@ namespace SOLVERIO.EasyNodeDialogSystem
             _registeredDatabases.Add(dialogDatabase);
 
             // Only the first registering database that has languages fills the list. It is copied,
-            // and later databases never replace it.
+            // later databases never replace it, and the current language is resolved against it.
             if (_availableLanguages.Count == 0 && dialogDatabase.AvailableLanguages != null && dialogDatabase.AvailableLanguages.Count > 0)
             {
                 _availableLanguages = new List<string>(dialogDatabase.AvailableLanguages);
+                SetLanguage(_currentLanguage);
             }
 
             ApplyLanguageToDatabase(dialogDatabase);

@@ -15,7 +15,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         [Tooltip("After Initialize, load save.json from persistentDataPath if the file exists.")]
         [SerializeField] private bool _loadSavedVariablesOnStart = true;
 
-        [Tooltip("When enabled, saves G variables whenever DialogRunner fires DialogEnded.")]
+        [Tooltip("When enabled, saves G variables whenever DialogRunner fires DialogEnded or DialogCancelled.")]
         [SerializeField] private bool _autoSaveOnDialogEnded = false;
 
         public string SavePath => G.GetSavePath();
@@ -123,6 +123,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         private void SubscribeRunner()
         {
             _runner.DialogEnded += HandleDialogEnded;
+            _runner.DialogCancelled += HandleDialogEnded;
         }
 
         private void UnsubscribeRunner()
@@ -134,6 +135,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
             }
 
             _runner.DialogEnded -= HandleDialogEnded;
+            _runner.DialogCancelled -= HandleDialogEnded;
         }
 
         /// <summary>

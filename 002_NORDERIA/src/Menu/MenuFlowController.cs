@@ -12,6 +12,7 @@ namespace NORDERIA.Menu
     {
         private ToastView _toast;
         private FriendsPopupController _friendsPopup;
+        private GameObject _othersPanel;
 
         /// <summary>
         /// Null when the active scene handed no toast.
@@ -19,17 +20,18 @@ namespace NORDERIA.Menu
         public ToastView Toast => _toast;
 
         /// <summary>
-        /// True while the scene's friends popup is open.
+        /// True while the scene's Others menu panel is active.
         /// </summary>
-        public bool IsOthersOpen => _friendsPopup != null && _friendsPopup.IsOpen;
+        public bool IsOthersOpen => _othersPanel != null && _othersPanel.activeInHierarchy;
 
         /// <summary>
         /// Replaces whatever the previous scene handed over.
         /// </summary>
-        public void BindScene(ToastView toast, FriendsPopupController friendsPopup)
+        public void BindScene(ToastView toast, FriendsPopupController friendsPopup, GameObject othersPanel)
         {
             _toast = toast;
             _friendsPopup = friendsPopup;
+            _othersPanel = othersPanel;
         }
 
         public void CloseFriendsPopup()

@@ -16,6 +16,7 @@ namespace NORDERIA.Menu
         [SerializeField] private MenuContext menuContext;
         [SerializeField] private ToastView toast;
         [SerializeField] private FriendsPopupController friendsPopup;
+        [SerializeField] private GameObject othersPanel;
 
         /// <summary>
         /// AppRoot is created before the first scene loads, so it already exists here.
@@ -28,7 +29,7 @@ namespace NORDERIA.Menu
                 return;
             }
 
-            AppRoot.Instance.MenuFlow.BindScene(toast, friendsPopup);
+            AppRoot.Instance.MenuFlow.BindScene(toast, friendsPopup, othersPanel);
 
             // El cursor sigue el contexto de menú de la escena (menús fuera o dentro de partida).
             if (AppRoot.Instance.CursorManager != null)

@@ -42,7 +42,7 @@ namespace NORDERIA.Speak
             if (cursor.IsPaused) return;
 
             // Exit always goes back to Talk, not to whatever cursor was shown before enter. Enter
-            // forces the change and exit does not.
+            // shows the glow and exit does not.
             cursor.SetOverrideCursor(CursorType.Talk, useGlow: false);
         }
 

@@ -438,7 +438,7 @@ namespace NORDERIA.UI.Inventory
         {
             if (!autoOpenOnItemAdded) return;
             if (IsOpen) return;
-            // Auto-open only starts from a closed panel in the Normal gameplay state.
+            // Auto-open only starts from a closed panel in the World gameplay context.
             if (_gameplayContext != null && _gameplayContext.Current != GameplayContext.World) return;
             // A new pickup restarts the delay. With openDelaySeconds 1.0, two pickups 0.5 s apart
             // open the panel 1.0 s after the second one.
@@ -458,7 +458,7 @@ namespace NORDERIA.UI.Inventory
             // La espera ha terminado: liberar la referencia a esta corrutina.
             _autoOpenRoutine = null;
             if (IsOpen) yield break;
-            // The gameplay state may have left Normal during the delay.
+            // The gameplay context may have left World during the delay.
             if (_gameplayContext != null && _gameplayContext.Current != GameplayContext.World) yield break;
             OpenAutomatically();
         }
@@ -495,6 +495,8 @@ namespace NORDERIA.UI.Inventory
                             }
                         }
                     }
+                    // EnterItemMode ignores a second call, so a held item leaves item mode first.
+                    _cursorManager.ExitItemMode();
                     _cursorManager.EnterItemMode(cursorIcon, cursorTexture, cursorTextureOn, hotspot, mode);
                 }
                 else
