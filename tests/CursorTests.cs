@@ -1,16 +1,19 @@
 using NORDERIA.Bootstrap;
 using NORDERIA.Gameplay;
 using NORDERIA.GameState;
+using NORDERIA.Interactions;
+using NORDERIA.Menu;
 using NORDERIA.UI.Cursor;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
 
 namespace Norderia.Tests
 {
     /// <summary>
-    /// Job 13: CursorManager picks the OS cursor from CursorConfig. The shipped config has no art,
-    /// so the tests hand AppRoot's CursorManager a config whose textures carry names.
+    /// Job 13: CursorManager picks the OS cursor from CursorConfig. The shipped config's textures are
+    /// blank placeholders by name; most tests hand AppRoot's CursorManager a config of their own.
     /// </summary>
     public sealed class CursorTests : Scene
     {
@@ -42,6 +45,25 @@ namespace Norderia.Tests
         {
             Init();
             _cursor.SetContext(CursorContext.InGame);
+        }
+
+        [Fact]
+        public void ShippedConfig_ShowsTheActionCursor_ItsGlowOverAHotspot_AndTheMenuCursorInMainMenu()
+        {
+            Boot();
+            HotspotTests.GameplayScene();
+            Assert.Equal("cursor_action_off", Shown);
+
+            GameObject door = HotspotTests.HotspotObject("puerta", 3f);
+            Wire<HotspotController>(door, ("actionEventBehaviour", Wire<UnityEventHotspotEvent>(door)), ("executeActionEvent", true));
+            door.SetActive(true);
+            Host.SetMousePosition(HotspotTests.ScreenOf(3f, 0f));
+            Frames(1);
+            Assert.Equal("cursor_action_on", Shown);
+
+            SceneManager.LoadScene("MainMenu");
+            Wire<MenuSceneBinder>(new GameObject("MenuSceneBinder"), ("menuContext", MenuContext.OutGame));
+            Assert.Equal("cursor_menu_off", Shown);
         }
 
         [Fact]

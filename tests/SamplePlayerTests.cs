@@ -60,10 +60,10 @@ namespace Norderia.Tests
 
             Host.SetMouseDelta(new Vector2(10f, 0f));
             Frames(1);
-            Assert.Equal(3f, _body.transform.eulerAngles.y, 3);
+            Assert.Equal(Quaternion.Euler(0f, 3f, 0f), _body.transform.rotation);
             Host.SetMouseDelta(new Vector2(0f, 1000f));
             Frames(1);
-            Assert.Equal(300f, _camera.localEulerAngles.x, 3);
+            Assert.Equal(Quaternion.Euler(-60f, 0f, 0f), _camera.localRotation);
         }
 
         [Theory]
@@ -136,7 +136,7 @@ namespace Norderia.Tests
             Host.SetMouseDelta(new Vector2(10f, 10f));
             Frames(1);
             Assert.Equal(Vector3.zero, _body.position);
-            Assert.Equal(Quaternion.identity.eulerAngles, _body.transform.eulerAngles);
+            Assert.Equal(Quaternion.identity, _body.transform.rotation);
             Assert.Equal(CursorLockMode.None, Cursor.lockState);
 
             PlayerState.FreezePlayer(false, true);

@@ -71,21 +71,37 @@ namespace Norderia.Tests
             if (boot) Assert.Equal("", AppRoot.Instance.SceneTransition.NextSpawnId);
         }
 
-        [Theory]
-        [InlineData("Game_Empty", "Game_Empty")]
-        [InlineData("", "MainMenu")]
-        public void TempSceneChanger_LoadsItsSceneOnClick(string target, string expected)
+        /// <summary>A TempSceneChanger in MainMenu; its Button comes with it.</summary>
+        private static Button SceneChanger(string target)
         {
             SceneManager.LoadScene("MainMenu");
             var go = new GameObject("DebugButton", typeof(RectTransform));
             go.SetActive(false);
             Set(go.AddComponent<TempSceneChanger>(), "targetScene", target);
             go.SetActive(true);
+            return go.GetComponent<Button>();
+        }
 
-            go.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        [Theory]
+        [InlineData("Game_Empty", "Game_Empty")]
+        [InlineData("", "MainMenu")]
+        public void TempSceneChanger_LoadsItsSceneOnClick(string target, string expected)
+        {
+            SceneChanger(target).OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
             Frames(1);
 
             Assert.Equal(expected, SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TempSceneChanger_TakesItsListenerOffTheButton_WhenTheSceneUnloads()
+        {
+            Button button = SceneChanger("Game_Empty");
+            SceneManager.LoadScene("Calle");
+
+            button.onClick.Invoke();
+
+            Assert.Equal("Calle", SceneManager.GetActiveScene().name);
         }
     }
 }

@@ -115,8 +115,6 @@ namespace UnityEngine.InputSystem
                 switch (control.ToLowerInvariant())
                 {
                     case "delta": return Mouse.current.delta;
-                    case "leftbutton": return Mouse.current.leftButton;
-                    case "rightbutton": return Mouse.current.rightButton;
                 }
             }
             return null;

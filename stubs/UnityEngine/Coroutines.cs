@@ -23,7 +23,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour Owner;
         internal readonly Stack<IEnumerator> Stack = new Stack<IEnumerator>();
-        internal IEnumerator Root;
         internal bool Done;
         internal float WaitUntilTime = float.NegativeInfinity;
         internal float WaitUntilRealtime = float.NegativeInfinity;
@@ -33,7 +32,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             Owner = owner;
-            Root = routine;
             Stack.Push(routine);
         }
     }
@@ -55,14 +53,6 @@ namespace UnityEngine
         internal static void Stop(MonoBehaviour owner, Coroutine co)
         {
             if (co != null && co.Owner == owner) co.Done = true;
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in Running)
-            {
-                if (co.Owner == owner && co.Root == routine) co.Done = true;
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)

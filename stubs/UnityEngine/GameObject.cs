@@ -10,10 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> Components = new List<Component>();
         internal bool DontDestroy;
-        internal string Scene;
         private bool _activeSelf = true;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, false, null) { }
 
@@ -28,7 +25,6 @@ namespace UnityEngine
         internal GameObject(string name, bool rect, Transform parent)
         {
             this.name = name;
-            Scene = World.ActiveScene;
             transform = rect ? new RectTransform() : new Transform();
             transform.Bind(this);
             Components.Add(transform);
@@ -128,12 +124,6 @@ namespace UnityEngine
                 if (!c.IsDestroyed && type.IsInstanceOfType(c)) return c;
             }
             return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>() => Components.Where(c => !c.IsDestroyed).OfType<T>().ToArray();

@@ -2,7 +2,8 @@
 // rules: public and [SerializeField] fields of [Serializable] types, no properties, enums as
 // numbers, ISerializationCallbackReceiver. Resources.Load<T>(path) reads Resources/<path>.json
 // beside the game assembly into a new ScriptableObject; nested objects of ScriptableObject fields
-// become ScriptableObjects too. Other Unity object references (art, sound) are left null.
+// become ScriptableObjects too, and a Texture2D field written as {"name": ...} a blank Texture2D of
+// that name (placeholder art). Other Unity object references (art, sound) are left null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,16 +30,13 @@ namespace UnityEngine
             JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings);
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
-            JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }
 
     internal sealed class UnityContractResolver : DefaultContractResolver
     {
         protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
             Object.SerializedFields(objectType)
-                .Where(f => !typeof(Object).IsAssignableFrom(f.FieldType) || typeof(ScriptableObject).IsAssignableFrom(f.FieldType))
+                .Where(f => !typeof(Object).IsAssignableFrom(f.FieldType) || typeof(ScriptableObject).IsAssignableFrom(f.FieldType) || f.FieldType == typeof(Texture2D))
                 .Where(f => !IsUnityObjectList(f.FieldType) || typeof(ScriptableObject).IsAssignableFrom(ElementType(f.FieldType)))
                 .Cast<MemberInfo>().ToList();
 
@@ -71,13 +69,14 @@ namespace UnityEngine
 
     internal sealed class ScriptableObjectConverter : JsonConverter
     {
-        public override bool CanConvert(Type objectType) => typeof(ScriptableObject).IsAssignableFrom(objectType);
+        public override bool CanConvert(Type objectType) => typeof(ScriptableObject).IsAssignableFrom(objectType) || objectType == typeof(Texture2D);
 
         public override bool CanWrite => false;
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.Null) return null;
+            if (objectType == typeof(Texture2D)) return new Texture2D { name = (string)JObject.Load(reader)["name"] };
             ScriptableObject so = ScriptableObject.CreateUnloaded(objectType);
             JObject data = JObject.Load(reader);
             if (data["name"] != null) so.name = (string)data["name"];

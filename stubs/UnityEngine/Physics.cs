@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        public Vector2 offset;
-
-        public virtual Bounds bounds => new Bounds((Vector3)((Vector2)transform.position + offset), Vector3.zero);
+        public virtual Bounds bounds => new Bounds((Vector3)(Vector2)transform.position, Vector3.zero);
     }
 
     public sealed class BoxCollider2D : Collider2D
@@ -21,8 +19,7 @@ namespace UnityEngine
             get
             {
                 Vector3 s = transform.localScale;
-                Vector2 center = (Vector2)transform.position + offset;
-                return new Bounds(new Vector3(center.x, center.y, transform.position.z), new Vector3(size.x * Mathf.Abs(s.x), size.y * Mathf.Abs(s.y), 0f));
+                return new Bounds(transform.position, new Vector3(size.x * Mathf.Abs(s.x), size.y * Mathf.Abs(s.y), 0f));
             }
         }
     }
@@ -80,7 +77,6 @@ namespace UnityEngine
     public sealed class Rigidbody : Component
     {
         public float mass = 1f;
-        public bool isKinematic;
         public Vector3 linearVelocity;
 
         public Vector3 position => transform.position;
@@ -123,7 +119,7 @@ namespace UnityEngine
             foreach (GameObject go in World.GameObjects.ToArray())
             {
                 Rigidbody rb = go.GetComponent<Rigidbody>();
-                if (rb != null && !rb.isKinematic && go.activeInHierarchy) go.transform.position += rb.linearVelocity * dt;
+                if (rb != null && go.activeInHierarchy) go.transform.position += rb.linearVelocity * dt;
             }
         }
     }
