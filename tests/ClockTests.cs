@@ -69,6 +69,23 @@ namespace Norderia.Tests
         }
 
         [Fact]
+        public void IconHiddenAndShownAgainDuringWarningKeepsBlinking()
+        {
+            GameClock clock = StartClock(10f);
+            Frames(1, 1f);
+            var icon = Wire<HudClockIcon>(Ui("ClockIcon"), ("spriteOk", _ok), ("spriteTimeout", _timeout));
+            Image image = icon.GetComponent<Image>();
+            Assert.Equal(TimeState.Warning, clock.CurrentTimeState);
+
+            icon.gameObject.SetActive(false);
+            icon.gameObject.SetActive(true);
+            Frames(1, 0.5f);
+            Assert.Same(_timeout, image.sprite);
+            Frames(1, 0.5f);
+            Assert.Same(_ok, image.sprite);
+        }
+
+        [Fact]
         public void ExpiredStaysUntilANewCountdown()
         {
             GameClock clock = StartClock(1f);

@@ -3,8 +3,10 @@ using NORDERIA.Bootstrap;
 using NORDERIA.Gameplay;
 using NORDERIA.GameState;
 using NORDERIA.Input;
+using NORDERIA.UI.Bloc;
 using NORDERIA.UI.Cursor;
 using NORDERIA.UI.HUD;
+using NORDERIA.UI.Inventory;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -23,9 +25,9 @@ namespace Norderia.Tests
         private static PointerEventData Pointer(PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
             new PointerEventData(EventSystem.current) { button = button };
 
-        private static HudButton HudButtonScene(bool clickable = true)
+        private static HudButton HudButtonScene(string name, bool clickable = true)
         {
-            var go = new GameObject("HudInventoryButton", typeof(RectTransform));
+            var go = new GameObject(name, typeof(RectTransform));
             go.SetActive(false);
             HudButton button = go.AddComponent<HudButton>();
             Set(button, "isClickable", clickable);
@@ -37,33 +39,43 @@ namespace Norderia.Tests
         }
 
         [Fact]
-        public void HudButton_HoverShowsItsSpriteAndTheActionCursor_InUseWins_ClickIsRaised()
+        public void HudButtons_TogglePanelsThroughTheBindings_InUseWhileOpen_HoverShowsTheActionCursor()
         {
             AppRoot root = Boot();
+            HotspotTests.GameplayScene(withChaval: false);
             CursorManager cursor = root.CursorManager;
-            cursor.SetContext(CursorContext.InGame);
             cursor.CycleCursor(1);
-            HudButton button = HudButtonScene();
-            Image image = button.GetComponent<Image>();
-            int clicks = 0;
-            button.OnClick += () => clicks++;
+            HudButton blocButton = HudButtonScene("HudBlocButton"), inventoryButton = HudButtonScene("HudInventoryButton");
+            var bloc = Wire<BlocController>(Ui("UI_Bloc"), ("panelRoot", Ui("Panel")));
+            var inventory = Wire<InventoryController>(Ui("UI_Inventory"), ("panelRoot", Ui("Panel")));
+            Wire<HudButtonBindings>(new GameObject("HudButtonBindings"), ("inventoryButton", inventoryButton), ("inventory", inventory),
+                ("blocButton", blocButton), ("bloc", bloc));
+            Image image = blocButton.GetComponent<Image>();
             Assert.Equal(Normal, image.sprite);
 
-            button.OnPointerEnter(Pointer());
+            blocButton.OnPointerEnter(Pointer());
             Assert.Equal(Hover, image.sprite);
             Assert.Equal(CursorType.Action, cursor.CurrentVisualCursor);
-
-            button.SetInUse(true);
+            blocButton.OnPointerClick(Pointer(PointerEventData.InputButton.Right));
+            Assert.False(bloc.IsOpen);
+            blocButton.OnPointerClick(Pointer());
+            Assert.Equal(GameplayContext.Bloc, root.GameplayContext.Current);
             Assert.Equal(InUse, image.sprite);
-            button.OnPointerClick(Pointer());
-            button.OnPointerClick(Pointer(PointerEventData.InputButton.Right));
-            Assert.Equal(1, clicks);
-
-            button.OnPointerExit(Pointer());
+            blocButton.OnPointerExit(Pointer());
             Assert.Equal(InUse, image.sprite);
-            Assert.Equal(CursorType.Perceive, cursor.CurrentVisualCursor);
-            button.SetInUse(false);
+            Assert.Equal(CursorType.Perceive, cursor.SelectedCursor);
+
+            blocButton.OnPointerClick(Pointer());
+            Assert.False(bloc.IsOpen);
+            Assert.Equal(GameplayContext.World, root.GameplayContext.Current);
             Assert.Equal(Normal, image.sprite);
+
+            inventoryButton.OnPointerClick(Pointer());
+            Assert.True(inventory.IsOpen);
+            Assert.Equal(InUse, inventoryButton.GetComponent<Image>().sprite);
+            inventoryButton.OnPointerClick(Pointer());
+            Assert.False(inventory.IsOpen);
+            Assert.Equal(Normal, inventoryButton.GetComponent<Image>().sprite);
         }
 
         [Fact]
@@ -72,7 +84,7 @@ namespace Norderia.Tests
             AppRoot root = Boot();
             root.CursorManager.SetContext(CursorContext.InGame);
             root.CursorManager.CycleCursor(1);
-            HudButton button = HudButtonScene(clickable: false);
+            HudButton button = HudButtonScene("HudInventoryButton", clickable: false);
             int clicks = 0;
             button.OnClick += () => clicks++;
 

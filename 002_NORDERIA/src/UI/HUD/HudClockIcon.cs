@@ -43,6 +43,8 @@ namespace NORDERIA.UI.HUD
             if (_clock == null) return;
             _clock.OnTimeStateChanged += SetTimeState;
             SetTimeState(_clock.CurrentTimeState);
+            // OnDisable stopped the blink, so an icon shown again during Warning starts it again.
+            if (_currentState == TimeState.Warning) StartBlink();
         }
 
         private void OnDisable()
