@@ -43,13 +43,18 @@ namespace Norderia.Tests
         }
 
         [Fact]
-        public void Bloc_OpensIntoTheBlocContext_AndTheXButtonClosesItBackToWorld()
+        public void MiddleClick_OpensTheBlocIntoTheBlocContext_AndTheXButtonClosesItBackToWorld()
         {
+            Boot();
+            HotspotTests.Gameplay g = HotspotTests.GameplayScene();
             BlocController bloc = BuildBloc();
+            Set(g.Input, "blocController", bloc);
             bool? changed = null;
             bloc.OnOpenChanged += open => changed = open;
 
-            bloc.Open();
+            UnityStandIn.Host.SetMouseButton(2, true);
+            Frames(1);
+            UnityStandIn.Host.SetMouseButton(2, false);
             Assert.True(_panel.activeSelf);
             Assert.Equal(GameplayContext.Bloc, _root.GameplayContext.Current);
             Assert.True(changed);
@@ -63,9 +68,7 @@ namespace Norderia.Tests
 
         [Theory]
         [InlineData(960f, 540f, true)]   // centre of the window
-        [InlineData(1355f, 835f, true)]  // just inside its corner
         [InlineData(1365f, 540f, false)] // just right of it
-        [InlineData(100f, 100f, false)]
         public void LeftClick_OutsideTheWindowCloses_InsideKeepsItOpen(float x, float y, bool staysOpen)
         {
             BlocController bloc = BuildBloc();

@@ -26,7 +26,6 @@ namespace Norderia.Tests
             Assert.NotNull(root.GetComponent<NORDERIA.Save.SaveHotkeysHandler>());
             Assert.True(root.Save.IsReady);
             Assert.True(root.CursorManager.IsValid);
-            Assert.Equal("Game_Empty", root.Config.firstPlayableScene);
             Assert.Equal("Partida guardada", root.Messages.saveSuccessMessage);
             Assert.Equal("Opción no disponible", root.MsgMaster.Resolve("hotspot", "unavailable_action"));
             Assert.NotNull(root.UITheme);

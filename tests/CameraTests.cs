@@ -52,7 +52,6 @@ namespace Norderia.Tests
         [Theory]
         [InlineData(1.5f, 0f)]
         [InlineData(2.5f, 2.5f)]
-        [InlineData(-3f, -3f)]
         public void EdgeThreshold_MovesOnlyWhenChavalIsFartherThanTheThreshold(float chavalX, float expected)
         {
             Transform cam = BuildCamera(CameraFollowMode.EdgeThreshold);

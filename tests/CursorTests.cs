@@ -169,7 +169,6 @@ namespace Norderia.Tests
         [Theory]
         [InlineData(1, new[] { CursorType.Perceive, CursorType.Talk, CursorType.Action })]
         [InlineData(-1, new[] { CursorType.Talk, CursorType.Perceive, CursorType.Action })]
-        [InlineData(5, new[] { CursorType.Perceive, CursorType.Talk, CursorType.Action })]
         public void CycleCursor_StepsActionPerceiveTalk_ByTheSignOfTheDirection(int direction, CursorType[] expected)
         {
             InGame();

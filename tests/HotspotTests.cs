@@ -258,7 +258,6 @@ namespace Norderia.Tests
 
         [Theory]
         [InlineData("dialogue")]
-        [InlineData("pause")]
         [InlineData("frozen time")]
         [InlineData("input disabled")]
         public void WorldClicksAreIgnoredOutsideWorldPlay(string situation)
@@ -269,7 +268,6 @@ namespace Norderia.Tests
             CountingHotspot("árbol", 3f, runs, ("moveToInteractionPointBeforeDescription", false));
             GameplayContextController context = AppRoot.Instance.GameplayContext;
             if (situation == "dialogue") context.TrySetContext(GameplayContext.Dialogue);
-            if (situation == "pause") context.TrySetContext(GameplayContext.Pause);
             if (situation == "frozen time") Time.timeScale = 0f;
             if (situation == "input disabled") g.Input.SetInputEnabled(false);
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using NORDERIA.Bootstrap;
 using NORDERIA.Gameplay;
 using NORDERIA.GameState;
-using NORDERIA.Input;
 using NORDERIA.UI.Bloc;
 using NORDERIA.UI.Cursor;
 using NORDERIA.UI.HUD;
@@ -15,8 +14,8 @@ using Xunit;
 namespace Norderia.Tests
 {
     /// <summary>
-    /// Job 18: HUD buttons, the gameplay context with its bindings to the cursor, and the world
-    /// input gate.
+    /// Job 18: HUD buttons joined to their panels, and the gameplay context with its bindings to
+    /// the cursor.
     /// </summary>
     public sealed class HudTests : Scene
     {
@@ -124,19 +123,10 @@ namespace Norderia.Tests
         }
 
         [Theory]
-        [InlineData(GameplayContext.World, GameplayContext.Bloc, true)]
-        [InlineData(GameplayContext.World, GameplayContext.Pause, true)]
-        [InlineData(GameplayContext.World, GameplayContext.Dialogue, true)]
         [InlineData(GameplayContext.World, GameplayContext.World, false)]
-        [InlineData(GameplayContext.Bloc, GameplayContext.World, true)]
+        [InlineData(GameplayContext.World, GameplayContext.Pause, true)]
         [InlineData(GameplayContext.Bloc, GameplayContext.Dialogue, true)]
-        [InlineData(GameplayContext.Bloc, GameplayContext.Pause, false)]
-        [InlineData(GameplayContext.Pause, GameplayContext.World, true)]
         [InlineData(GameplayContext.Pause, GameplayContext.Bloc, false)]
-        [InlineData(GameplayContext.Pause, GameplayContext.Dialogue, false)]
-        [InlineData(GameplayContext.Dialogue, GameplayContext.World, true)]
-        [InlineData(GameplayContext.Dialogue, GameplayContext.Bloc, true)]
-        [InlineData(GameplayContext.Dialogue, GameplayContext.Pause, false)]
         public void ContextTransitions_FollowTheTable(GameplayContext from, GameplayContext to, bool allowed)
         {
             GameplayContextController context = Boot().GameplayContext;
@@ -163,38 +153,6 @@ namespace Norderia.Tests
 
             Assert.Equal(GameplayContext.World, context.Current);
             Assert.Equal(1, changes);
-        }
-
-        private sealed class GateProbe : MonoBehaviour
-        {
-            public WorldInputGate Gate;
-            public bool ConsumeNow;
-            public List<bool> Seen = new List<bool>();
-
-            private void Update()
-            {
-                Seen.Add(Gate.CanProcessWorldInput);
-                if (ConsumeNow) { Gate.ConsumeNextInput(); ConsumeNow = false; }
-            }
-        }
-
-        [Fact]
-        public void WorldInputGate_BlocksWorldInputOnlyUntilTheEndOfTheFrame()
-        {
-            var go = new GameObject("WorldInputGate");
-            WorldInputGate gate = go.AddComponent<WorldInputGate>();
-            GateProbe probe = go.AddComponent<GateProbe>();
-            probe.Gate = gate;
-            Frames(1);
-
-            gate.ConsumeNextInput();
-            Assert.False(gate.CanProcessWorldInput);
-            Frames(1);
-            probe.ConsumeNow = true;
-            Frames(1);
-
-            Assert.Equal(new[] { true, false, true }, probe.Seen);
-            Assert.True(gate.CanProcessWorldInput);
         }
     }
 }

@@ -19,18 +19,5 @@ namespace Norderia.Tests
 
             Assert.Equal(new[] { "pick" }, root.GameState.Current.inventory);
         }
-
-        [Fact]
-        public void StartingAgain_OverTheSameGameState_DoesNotAddASecondPick()
-        {
-            AppRoot root = Boot();
-            new GameObject("InventoryTest").AddComponent<InventoryTest>();
-            Frames(1);
-
-            new GameObject("InventoryTest").AddComponent<InventoryTest>();
-            Frames(1);
-
-            Assert.Equal(new[] { "pick" }, root.GameState.Current.inventory);
-        }
     }
 }

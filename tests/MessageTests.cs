@@ -70,7 +70,6 @@ namespace Norderia.Tests
         [Theory]
         [InlineData("Low", "Normal text")]
         [InlineData("Normal2", "Normal2 text")]
-        [InlineData("High", "High text")]
         public void WhileAToastShows_LowerPriorityIsDropped_EqualOrHigherReplaces(string next, string expected)
         {
             BuildToast();

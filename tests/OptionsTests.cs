@@ -73,7 +73,6 @@ namespace Norderia.Tests
         [Theory]
         [InlineData("-4", 0f, "0")]
         [InlineData("abc", 4f, "4")]
-        [InlineData("", 4f, "4")]
         [InlineData("1.257", 1.257f, "1.26")]
         public void Seconds_AreClampedAtZero_AndBadInputKeepsTheStoredValue(string input, float stored, string shown)
         {

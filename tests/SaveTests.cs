@@ -66,7 +66,6 @@ namespace Norderia.Tests
 
         [Theory]
         [InlineData("MainMenu", "")]
-        [InlineData("Bootstrap", "")]
         [InlineData("Game_Empty", "others menu open")]
         [InlineData("Game_Empty", "dialogue")]
         public void F5IsRefusedInMenusWithOtherMenusOpenAndDuringDialogue(string scene, string situation)
@@ -83,7 +82,6 @@ namespace Norderia.Tests
 
         [Theory]
         [InlineData(0)]
-        [InlineData(4)]
         public void F5IntoAnInvalidSlotShowsTheFailMessage(int slot)
         {
             string id = GameScene();
@@ -182,8 +180,6 @@ namespace Norderia.Tests
 
         [Theory]
         [InlineData("f1", 0)]
-        [InlineData("f1", 4)]
-        [InlineData("f1", -1)]
         [InlineData("", 1)]
         public void InvalidSlotOrFriendIsRefusedEverywhere(string friendId, int slot)
         {

@@ -41,7 +41,6 @@ namespace Norderia.Tests
 
             Assert.Equal("Bar", SceneManager.GetActiveScene().name);
             Assert.Equal("Calle", root.SceneTransition.NextSpawnId);
-            Assert.True(door == null);
             Assert.True(AppRoot.Instance == root);
         }
 

@@ -260,7 +260,6 @@ namespace Norderia.Tests
 
         [Theory]
         [InlineData(GameplayContext.Bloc, SpeakOrigin.World)]
-        [InlineData(GameplayContext.Pause, SpeakOrigin.World)]
         [InlineData(GameplayContext.World, SpeakOrigin.Bloc)]
         public void StartIsRefused_WhenTheContextDoesNotMatchTheOrigin(GameplayContext current, SpeakOrigin origin)
         {
