@@ -265,17 +265,23 @@ namespace Norderia.Tests
             return hotspot;
         }
 
+        /// <summary>The scene and the guitarist, with itemId picked from the open panel and the mouse over him.</summary>
+        private Gameplay HoldOverTheGuitarist(string itemId, List<string> runs, bool consume = true)
+        {
+            Gameplay g = GameScene(true, itemId);
+            Guitarist(runs, consume);
+            RightClick();
+            Pick(Slots[0]);
+            Host.SetMousePosition(ScreenOf(3f, 0f));
+            Frames(1);
+            return g;
+        }
+
         [Fact]
         public void ItemUsedOnAHotspotThatAcceptsItIsConsumedAndRunsItsResult()
         {
-            Gameplay g = GameScene(true, "pick");
             var runs = new List<string>();
-            Guitarist(runs);
-            RightClick();
-            Pick(Slots[0]);
-
-            Host.SetMousePosition(ScreenOf(3f, 0f));
-            Frames(1);
+            Gameplay g = HoldOverTheGuitarist("pick", runs);
             Assert.Equal("Usar Púa", g.Label.text);
 
             LeftClickAt(ScreenOf(3f, 0f));
@@ -294,14 +300,8 @@ namespace Norderia.Tests
         [Fact]
         public void RejectedItemStaysInHandAndNothingRuns()
         {
-            Gameplay g = GameScene(true, "cassette");
             var runs = new List<string>();
-            Guitarist(runs);
-            RightClick();
-            Pick(Slots[0]);
-
-            Host.SetMousePosition(ScreenOf(3f, 0f));
-            Frames(1);
+            Gameplay g = HoldOverTheGuitarist("cassette", runs);
             Assert.Equal("Hablar con guitarrista", g.Label.text);
             LeftClickAt(ScreenOf(3f, 0f));
             Frames(120);
@@ -316,11 +316,8 @@ namespace Norderia.Tests
         [Fact]
         public void ItemNotConsumedStaysSelectedButTheResultRuns()
         {
-            GameScene(true, "pick");
             var runs = new List<string>();
-            Guitarist(runs, consume: false);
-            RightClick();
-            Pick(Slots[0]);
+            HoldOverTheGuitarist("pick", runs, consume: false);
 
             LeftClickAt(ScreenOf(3f, 0f));
 
