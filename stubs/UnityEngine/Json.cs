@@ -76,9 +76,9 @@ namespace UnityEngine
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             if (reader.TokenType == JsonToken.Null) return null;
-            if (objectType == typeof(Texture2D)) return new Texture2D { name = (string)JObject.Load(reader)["name"] };
-            ScriptableObject so = ScriptableObject.CreateUnloaded(objectType);
             JObject data = JObject.Load(reader);
+            if (objectType == typeof(Texture2D)) return new Texture2D { name = (string)data["name"] };
+            ScriptableObject so = ScriptableObject.CreateUnloaded(objectType);
             if (data["name"] != null) so.name = (string)data["name"];
             serializer.Populate(data.CreateReader(), so);
             so.Loaded();
