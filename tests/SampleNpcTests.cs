@@ -49,8 +49,8 @@ namespace Norderia.Tests
             public TMP_Text Label;
         }
 
-        /// <summary>An NPC with its dialog zone and its prompt, whose label fades with the zone.</summary>
-        private Npc MakeNpc(string initiator)
+        /// <summary>An NPC with its dialog zone and its prompt canvas, whose label fades with the zone; unwired leaves the prompt's fields empty for it to find them.</summary>
+        private Npc MakeNpc(string initiator, bool wired = true)
         {
             var root = new GameObject(initiator);
             root.SetActive(false);
@@ -58,24 +58,31 @@ namespace Norderia.Tests
             npc.Zone.transform.SetParent(root.transform, false);
             npc.Zone.AddComponent<BoxCollider>().isTrigger = true;
             var relay = npc.Zone.AddComponent<NpcInteractionTriggerRelay>();
-            npc.Prompt.SetParent(root.transform, false);
-            Set(npc.Prompt.gameObject.AddComponent<NpcInteractionPrompt>(), "_cameraTarget", _camera);
+            npc.Prompt.SetParent(npc.Zone.transform, false);
+            npc.Prompt.gameObject.AddComponent<Canvas>();
+            var prompt = npc.Prompt.gameObject.AddComponent<NpcInteractionPrompt>();
             var label = new GameObject("Label", typeof(RectTransform));
             label.transform.SetParent(npc.Prompt, false);
             npc.Label = label.AddComponent<TMP_Text>();
-            NpcInteractionPromptLabelAnimator fader = label.AddComponent<NpcInteractionPromptLabelAnimator>();
-            Set(fader, "_triggerRelay", relay);
-            Set(fader, "_promptLabel", label);
+            NpcInteractionPromptLabelAnimator fader = npc.Prompt.gameObject.AddComponent<NpcInteractionPromptLabelAnimator>();
+            if (wired)
+            {
+                Set(prompt, "_cameraTarget", _camera);
+                Set(fader, "_triggerRelay", relay);
+                Set(fader, "_promptLabel", label);
+            }
             npc.Body = Set(root.AddComponent<NPC>(), "_triggerZone", relay);
             Set(root.GetComponent<DialogActivator>(), "_initiator", initiator);
             root.SetActive(true);
             return npc;
         }
 
-        [Fact]
-        public void Entering_the_zone_shows_the_prompt_and_E_talks_with_the_player_frozen_until_the_end()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Entering_the_zone_shows_the_prompt_and_E_talks_with_the_player_frozen_until_the_end(bool wired)
         {
-            Npc smith = MakeNpc("Blacksmith");
+            Npc smith = MakeNpc("Blacksmith", wired);
             Frames(1);
             Assert.Equal(0f, smith.Label.color.a);
 

@@ -81,6 +81,18 @@ namespace Norderia.Tests
         }
 
         [Fact]
+        public void Releasing_W_slows_the_player_down_over_a_few_steps()
+        {
+            Ground(0f);
+            Player();
+            Hold(60, Key.W);
+
+            Frames(1);
+
+            Assert.InRange(_body.linearVelocity.z, 1f, 1.9f);
+        }
+
+        [Fact]
         public void Space_does_not_jump_without_ground_under_the_feet()
         {
             Ground(-1f);

@@ -35,6 +35,11 @@ namespace SOLVERIO.EasyNodeDialogSystem.Samples
 
         private void LateUpdate()
         {
+            if (_cameraTarget == null && Camera.main != null)
+            {
+                _cameraTarget = Camera.main.transform;
+            }
+
             if (!_isPlayerInRange || _cameraTarget == null)
             {
                 return;

@@ -25,9 +25,22 @@ namespace SOLVERIO.EasyNodeDialogSystem.Samples
 
         private void Awake()
         {
+            if (_triggerRelay == null)
+            {
+                _triggerRelay = GetComponentInParent<NpcInteractionTriggerRelay>();
+            }
+
             if (_promptLabel != null)
             {
                 _labelText = _promptLabel.GetComponent<TMP_Text>();
+            }
+            else
+            {
+                Canvas canvas = GetComponentInParent<Canvas>();
+                if (canvas != null)
+                {
+                    _labelText = canvas.GetComponentInChildren<TMP_Text>(true);
+                }
             }
 
             // The label starts hidden, before any fade runs.

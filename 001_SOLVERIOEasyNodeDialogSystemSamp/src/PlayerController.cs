@@ -160,8 +160,9 @@ namespace SOLVERIO.EasyNodeDialogSystem.Samples
                 }
 
                 Vector3 move = transform.forward * _smoothedInput.y + transform.right * _smoothedInput.x;
-                // Normalizing keeps diagonal movement at the same speed as straight movement.
-                _movement = move.normalized * speed;
+                // Capping the length at 1 keeps diagonal movement at the same speed as straight
+                // movement, while partial or decaying input moves slower.
+                _movement = (move.sqrMagnitude > 1f ? move.normalized : move) * speed;
             }
 
             // The jump request from the input callback is consumed on the physics step.
