@@ -3,6 +3,7 @@ using System.Linq;
 using SOLVERIO.EasyNodeDialogSystem;
 using SOLVERIO.EasyNodeDialogSystem.Samples;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityStandIn;
 using Xunit;
 using static SOLVERIO.EasyNodeDialogSystem.ConsequenceOperation;
@@ -77,8 +78,8 @@ namespace Norderia.Tests
             Assert.Equal(expected, prefs.CurrentLanguage);
         }
 
-        [Fact]
-        public void The_debugger_shows_a_failed_start_on_the_text_bar_and_play_stays_frozen_until_a_click_dismisses_it()
+        /// <summary>A runner with no dialog for "Ghost" or "Nobody", the window, the debugger and the freeze bridge, play unfrozen.</summary>
+        private static (DialogRunner, DialogUi) TextBarScene()
         {
             DialogRunner runner = DialogRunnerFor(DialogDb(new[] { Dialog("D", "Guard", Begin("l"), Say("l", "Hi")) }));
             DialogUi ui = DialogWindowScene();
@@ -86,6 +87,13 @@ namespace Norderia.Tests
             new GameObject("Bridge").AddComponent<DialogRunnerToGameplayBridge>();
             PlayerState.FreezePlayer(false, false);
             Frames(1);
+            return (runner, ui);
+        }
+
+        [Fact]
+        public void The_debugger_shows_a_failed_start_on_the_text_bar_and_play_stays_frozen_until_a_click_dismisses_it()
+        {
+            var (runner, ui) = TextBarScene();
 
             Assert.False(runner.TryStartDialogForInitiator("Ghost"));
             Frames(12, 0.1f);
@@ -97,6 +105,36 @@ namespace Norderia.Tests
             Frames(1);
             Host.SetMouseButton(0, false);
             Frames(12, 0.1f);
+            Assert.False(ui.Canvas.activeSelf);
+            Assert.True(PlayerState.PlayerCanMove);
+        }
+
+        [Fact]
+        public void A_second_message_while_one_shows_or_closes_keeps_play_frozen_until_it_is_dismissed()
+        {
+            var (runner, ui) = TextBarScene();
+            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
+            try
+            {
+                runner.TryStartDialogForInitiator("Ghost");
+                Frames(12, 0.1f);
+                runner.TryStartDialogForInitiator("Ghost");
+                Frames(12, 0.1f);
+                PressKey(Key.Space);
+                Frames(2, 0.1f);
+                runner.TryStartDialogForInitiator("Nobody");
+                Frames(12, 0.1f);
+                Assert.True(ui.Canvas.activeSelf);
+                Assert.False(PlayerState.PlayerCanMove);
+
+                PressKey(Key.Space);
+                Frames(12, 0.1f);
+            }
+            finally
+            {
+                DialogRunner.QueryGameplayBlocked = null;
+            }
+
             Assert.False(ui.Canvas.activeSelf);
             Assert.True(PlayerState.PlayerCanMove);
         }

@@ -304,5 +304,31 @@ namespace Norderia.Tests
             Assert.Equal("ended D", trace.Log.Last());
             Assert.False(PlayerState.PlayerCanMove);
         }
+
+        [Fact]
+        public void A_dialog_started_from_a_choice_cancels_the_running_one_and_play_unfreezes_at_its_end()
+        {
+            new GameObject("Bridge").AddComponent<DialogRunnerToGameplayBridge>();
+            var (runner, trace) = Run(DialogDb(new[]
+            {
+                Dialog("A", "Guard", Begin("c"), Ask("c", Opt("Smith?", null))), Dialog("B", "Smith", Begin("l"), Say("l", "Hi"))
+            }));
+            runner.ChoiceSelected += c => runner.TryStartDialogForInitiator("Smith");
+            PlayerState.FreezePlayer(false, false);
+            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
+            try
+            {
+                runner.TryStartDialogForInitiator("Guard");
+                runner.SelectChoice(0);
+                runner.Advance();
+            }
+            finally
+            {
+                DialogRunner.QueryGameplayBlocked = null;
+            }
+
+            Assert.Equal(new[] { "cancelled A", "start B", "line Hi", "ended B" }, trace.Log.Skip(2));
+            Assert.True(PlayerState.PlayerCanMove);
+        }
     }
 }

@@ -365,6 +365,10 @@ namespace SOLVERIO.EasyNodeDialogSystem
             if (startNode == null)
                 throw new InvalidOperationException($"DialogRunner: start node not found in dialog '{dialog.dialogName}'.");
 
+            // A dialog still running is cancelled first. It gets its end event and releases its own
+            // freeze, so the query below does not read that freeze as one from before.
+            EndDialogue(DialogCloseReason.Cancelled);
+
             // Each session gets a new version number. Code that runs handlers saves the number
             // first and compares it afterwards. If a handler cancels this dialog or starts another
             // one, the old call sees a different number and stops.

@@ -149,7 +149,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
 
         /// <summary>
         /// Ignored while a dialog is talking. Needs _runner, so call it only after Start. A second
-        /// message restarts the show routine.
+        /// message restarts the show routine, or replaces one that is closing.
         /// </summary>
         private void ShowTextBarMessageImpl(string message)
         {
@@ -166,6 +166,15 @@ namespace SOLVERIO.EasyNodeDialogSystem
             if (_textBarMessageCoroutine != null)
             {
                 StopCoroutine(_textBarMessageCoroutine);
+            }
+
+            // A message still closing has already released its freeze. Its close routine is
+            // stopped, so it neither hides the new message nor ends its dismiss listening.
+            if (_panelCoroutine != null)
+            {
+                StopCoroutine(_panelCoroutine);
+                _panelCoroutine = null;
+                _isTransientMessage = false;
             }
 
             _textBarMessageCoroutine = StartCoroutine(ShowTextBarMessageRoutine(message));
@@ -684,10 +693,15 @@ namespace SOLVERIO.EasyNodeDialogSystem
 
         private IEnumerator ShowTextBarMessageRoutine(string message)
         {
+            // A null query counts as not blocked. A message already on screen keeps the value it
+            // opened with, so its own freeze is not read as one from before.
+            if (!_isTransientMessage)
+            {
+                _wasFrozenBeforeTransient = DialogRunner.QueryGameplayBlocked != null
+                    && DialogRunner.QueryGameplayBlocked();
+            }
+
             _isTransientMessage = true;
-            // A null query counts as not blocked.
-            _wasFrozenBeforeTransient = DialogRunner.QueryGameplayBlocked != null
-                && DialogRunner.QueryGameplayBlocked();
 
             _canvasDialogWindow.SetActive(true);
             EnsureCanvasReady();

@@ -519,6 +519,12 @@ namespace SOLVERIO.EasyNodeDialogSystem
                 return;
             }
 
+            // The name is dropped from every type first, so a type change leaves no stale entry.
+            boolVariables.Remove(def.variableName);
+            intVariables.Remove(def.variableName);
+            floatVariables.Remove(def.variableName);
+            stringVariables.Remove(def.variableName);
+
             if (def.variableType == ConditionVariableType.Bool)
             {
                 SetBool(def.variableName, def.boolDefault);
