@@ -188,6 +188,24 @@ namespace Norderia.Tests
         }
 
         [Fact]
+        public void OpeningTheNotebookOverAHotspotTurnsItsHighlightOff()
+        {
+            Boot();
+            GameplayScene();
+            HotspotController tree = CountingHotspot("árbol", 3f, new List<string>());
+            var highlight = tree.gameObject.AddComponent<SpriteRenderer>();
+            Set(tree, "visual", Wire<HotspotVisual>(tree.gameObject, ("highlightRenderer", highlight)));
+            Host.SetMousePosition(ScreenOf(3f, 0f));
+            Frames(1);
+            Assert.True(highlight.enabled);
+
+            AppRoot.Instance.GameplayContext.TrySetContext(GameplayContext.Bloc);
+            Frames(1);
+
+            Assert.False(highlight.enabled);
+        }
+
+        [Fact]
         public void ClickOnAnotherHotspotCancelsThePendingEvent()
         {
             Boot();

@@ -24,12 +24,11 @@ namespace Norderia.Tests
         private static PointerEventData Pointer(PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
             new PointerEventData(EventSystem.current) { button = button };
 
-        private static HudButton HudButtonScene(string name, bool clickable = true)
+        private static HudButton HudButtonScene(string name)
         {
             var go = new GameObject(name, typeof(RectTransform));
             go.SetActive(false);
             HudButton button = go.AddComponent<HudButton>();
-            Set(button, "isClickable", clickable);
             Set(button, "spriteNormal", Normal);
             Set(button, "spriteHover", Hover);
             Set(button, "spriteInUse", InUse);
@@ -78,14 +77,17 @@ namespace Norderia.Tests
         }
 
         [Fact]
-        public void NotClickableHudButton_IgnoresHoverAndClicks()
+        public void NotClickableHudButton_IgnoresHoverAndClicks_AndAHoverBegunBeforeEndsOnExit()
         {
             AppRoot root = Boot();
             root.CursorManager.SetContext(CursorContext.InGame);
             root.CursorManager.CycleCursor(1);
-            HudButton button = HudButtonScene("HudInventoryButton", clickable: false);
+            HudButton button = HudButtonScene("HudInventoryButton");
             int clicks = 0;
             button.OnClick += () => clicks++;
+            button.OnPointerEnter(Pointer());
+            button.SetClickable(false);
+            button.OnPointerExit(Pointer());
 
             button.OnPointerEnter(Pointer());
             button.OnPointerClick(Pointer());

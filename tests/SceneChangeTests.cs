@@ -24,7 +24,6 @@ namespace Norderia.Tests
             Set(link, "targetSceneName", target);
             Set(link, "originOverride", originOverride);
             HotspotController hotspot = go.AddComponent<HotspotController>();
-            Set(hotspot, "executeActionEvent", true);
             Set(hotspot, "sceneLink", link);
             go.SetActive(true);
             return hotspot;

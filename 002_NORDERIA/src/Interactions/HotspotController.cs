@@ -289,8 +289,8 @@ namespace NORDERIA.Interactions
         {
             if (cursor == CursorType.Action)
             {
-                // With the flag off, Action does nothing at all, legacy included.
-                if (!executeActionEvent)
+                // With the flag off, only a legacy event can run: GetInteraction returns null.
+                if (!executeActionEvent && !HasLegacyEvent)
                 {
                     return;
                 }
@@ -309,7 +309,7 @@ namespace NORDERIA.Interactions
                     return;
                 }
 
-                // Legacy runs only when the flag is on but no usable new event exists.
+                // Legacy runs only when no usable new event exists (flag off, or no IHotspotEvent).
                 if (HasLegacyEvent)
                 {
                     ExecuteLegacy();

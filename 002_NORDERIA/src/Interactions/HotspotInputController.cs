@@ -691,7 +691,11 @@ namespace NORDERIA.Interactions
                 hoverLabel.Hide();
             }
 
-            // The reference is dropped without calling HoverExit.
+            // The hotspot is exited before the reference is dropped, so its highlight goes off.
+            if (_currentHover != null)
+            {
+                _currentHover.HoverExit();
+            }
             _currentHover = null;
 
             // With false, the cursor hover state is kept. Pause uses this, since the cursor

@@ -54,7 +54,7 @@ namespace NORDERIA.Interactions
             {
                 // Anchor priority is the override, then Chaval's HeadAnchor, then this object's
                 // transform.
-                anchor = _chaval != null
+                anchor = _chaval != null && _chaval.HeadAnchor != null
                     ? _chaval.HeadAnchor
                     : transform;
             }

@@ -341,6 +341,8 @@ namespace NORDERIA.Speak
 
         private void HandleDialogStarted(DialogSessionInfo info)
         {
+            // A close still pending from the previous dialog must not end this one.
+            StopEndCoroutine();
             _sessionClosed = false;
             _awaitingLineAfterChoice = false;
             _pendingNpcLine = null;

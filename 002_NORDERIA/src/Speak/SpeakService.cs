@@ -176,7 +176,7 @@ namespace NORDERIA.Speak
 
             _context.TrySetContext(GameplayContext.Dialogue);
             _cursor?.SetGameplayContext(GameplayContext.Dialogue);
-            _cursor.SetOverrideCursor(CursorType.Talk, false);
+            _cursor?.SetOverrideCursor(CursorType.Talk, false);
 
             var speakBox = FindSpeakBox();
             if (speakBox != null) speakBox.gameObject.SetActive(true);

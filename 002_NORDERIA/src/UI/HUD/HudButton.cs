@@ -59,8 +59,8 @@ namespace NORDERIA.UI.HUD
 
         public void SetClickable(bool clickable)
         {
-            // Only gates future pointer events. The current hover state, sprite and cursor
-            // override are left as they are.
+            // Only gates future pointer enters and clicks. A hover begun before still ends on the
+            // pointer's exit, which restores the sprite and clears the cursor override.
             isClickable = clickable;
         }
 
@@ -85,7 +85,7 @@ namespace NORDERIA.UI.HUD
 
         public void OnPointerExit(PointerEventData eventData)
         {
-            if (!isClickable) return;
+            if (!isClickable && !_isHovered) return;
             _isHovered = false;
             UpdateSprite();
 
