@@ -90,6 +90,20 @@ namespace Norderia.Tests
             return (runner, ui);
         }
 
+        /// <summary>Runs the steps with the runner asking PlayerState whether play is already frozen, as a game may set it.</summary>
+        private static void WithTheFreezeQuery(System.Action steps)
+        {
+            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                DialogRunner.QueryGameplayBlocked = null;
+            }
+        }
+
         [Fact]
         public void The_debugger_shows_a_failed_start_on_the_text_bar_and_play_stays_frozen_until_a_click_dismisses_it()
         {
@@ -113,8 +127,7 @@ namespace Norderia.Tests
         public void A_second_message_while_one_shows_or_closes_keeps_play_frozen_until_it_is_dismissed()
         {
             var (runner, ui) = TextBarScene();
-            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
-            try
+            WithTheFreezeQuery(() =>
             {
                 runner.TryStartDialogForInitiator("Ghost");
                 Frames(12, 0.1f);
@@ -129,13 +142,28 @@ namespace Norderia.Tests
 
                 PressKey(Key.Space);
                 Frames(12, 0.1f);
-            }
-            finally
-            {
-                DialogRunner.QueryGameplayBlocked = null;
-            }
+            });
 
             Assert.False(ui.Canvas.activeSelf);
+            Assert.True(PlayerState.PlayerCanMove);
+        }
+
+        [Fact]
+        public void A_dialog_started_over_a_message_that_froze_play_unfreezes_it_at_its_end()
+        {
+            var (runner, ui) = TextBarScene();
+            WithTheFreezeQuery(() =>
+            {
+                runner.TryStartDialogForInitiator("Ghost");
+                Frames(12, 0.1f);
+                runner.TryStartDialogForInitiator("Guard");
+                Frames(20, 0.1f);
+                Assert.Equal("Hi", ui.Text.text);
+                runner.Advance();
+                Frames(12, 0.1f);
+            });
+
+            Assert.False(runner.IsTalking);
             Assert.True(PlayerState.PlayerCanMove);
         }
 

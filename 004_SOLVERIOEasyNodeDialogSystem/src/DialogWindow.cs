@@ -90,6 +90,11 @@ namespace SOLVERIO.EasyNodeDialogSystem
         /// </summary>
         private bool _wasFrozenBeforeTransient;
         /// <summary>
+        /// Set when a session replaces a message that froze play itself. The runner reads that
+        /// freeze as one from before, so the window releases it when the session closes.
+        /// </summary>
+        private bool _sessionHoldsTransientFreeze;
+        /// <summary>
         /// Set at the end of Start. OnEnable runs before Start on first activation, while _runner
         /// is still null, so both handlers skip until then.
         /// </summary>
@@ -426,8 +431,8 @@ namespace SOLVERIO.EasyNodeDialogSystem
         }
 
         /// <summary>
-        /// A session replaces any text-bar message: its routine is stopped and the dismiss
-        /// listening in Update ends.
+        /// A session replaces any text-bar message: its routine is stopped, the dismiss listening
+        /// in Update ends and a freeze the message made is kept until the session closes.
         /// </summary>
         private void HandleDialogStarted(DialogSessionInfo info)
         {
@@ -440,6 +445,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
                 }
 
                 _isTransientMessage = false;
+                _sessionHoldsTransientFreeze = !_wasFrozenBeforeTransient;
                 _mainTextField.text = "";
             }
 
@@ -579,6 +585,12 @@ namespace SOLVERIO.EasyNodeDialogSystem
             _mainTextField.text = "";
             _characterNameText.text = "";
             ClearChoices();
+            if (_sessionHoldsTransientFreeze)
+            {
+                _sessionHoldsTransientFreeze = false;
+                DialogRunner.RequestGameplayFreeze(false, true);
+            }
+
             if (_panelCoroutine != null)
             {
                 StopCoroutine(_panelCoroutine);
