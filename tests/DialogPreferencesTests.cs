@@ -90,20 +90,6 @@ namespace Norderia.Tests
             return (runner, ui);
         }
 
-        /// <summary>Runs the steps with the runner asking PlayerState whether play is already frozen, as a game may set it.</summary>
-        private static void WithTheFreezeQuery(System.Action steps)
-        {
-            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
-            try
-            {
-                steps();
-            }
-            finally
-            {
-                DialogRunner.QueryGameplayBlocked = null;
-            }
-        }
-
         [Fact]
         public void The_debugger_shows_a_failed_start_on_the_text_bar_and_play_stays_frozen_until_a_click_dismisses_it()
         {

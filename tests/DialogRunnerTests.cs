@@ -290,16 +290,11 @@ namespace Norderia.Tests
             new GameObject("Bridge").AddComponent<DialogRunnerToGameplayBridge>();
             var (runner, trace) = Run(DialogDb(new[] { Dialog("D", "Guard", Begin("l"), Say("l", "Hi")) }));
             PlayerState.FreezePlayer(true, true);
-            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
-            try
+            WithTheFreezeQuery(() =>
             {
                 runner.TryStartDialogForInitiator("Guard");
                 runner.Advance();
-            }
-            finally
-            {
-                DialogRunner.QueryGameplayBlocked = null;
-            }
+            });
 
             Assert.Equal("ended D", trace.Log.Last());
             Assert.False(PlayerState.PlayerCanMove);
@@ -315,17 +310,12 @@ namespace Norderia.Tests
             }));
             runner.ChoiceSelected += c => runner.TryStartDialogForInitiator("Smith");
             PlayerState.FreezePlayer(false, false);
-            DialogRunner.QueryGameplayBlocked = () => !PlayerState.PlayerCanMove;
-            try
+            WithTheFreezeQuery(() =>
             {
                 runner.TryStartDialogForInitiator("Guard");
                 runner.SelectChoice(0);
                 runner.Advance();
-            }
-            finally
-            {
-                DialogRunner.QueryGameplayBlocked = null;
-            }
+            });
 
             Assert.Equal(new[] { "cancelled A", "start B", "line Hi", "ended B" }, trace.Log.Skip(2));
             Assert.True(PlayerState.PlayerCanMove);
