@@ -520,10 +520,10 @@ namespace SOLVERIO.EasyNodeDialogSystem
             }
 
             // The name is dropped from every type first, so a type change leaves no stale entry.
-            boolVariables.Remove(def.variableName);
-            intVariables.Remove(def.variableName);
-            floatVariables.Remove(def.variableName);
-            stringVariables.Remove(def.variableName);
+            foreach (ConditionVariableType type in Enum.GetValues(typeof(ConditionVariableType)))
+            {
+                RemoveVariable(def.variableName, type);
+            }
 
             if (def.variableType == ConditionVariableType.Bool)
             {
