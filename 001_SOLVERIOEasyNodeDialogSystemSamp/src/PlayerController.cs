@@ -79,7 +79,7 @@ namespace SOLVERIO.EasyNodeDialogSystem.Samples
             // Jump listens to started, so one press requests one jump. The other actions track
             // performed/canceled to follow held state.
             Subscribe("JUMP_Rebinded", OnJump);
-            SubscribeMove("MOVE_NotRebinded", OnBaseMovePerformed, OnBaseMoveCanceled);
+            Subscribe("MOVE_NotRebinded", OnBaseMovePerformed, OnBaseMoveCanceled);
             Subscribe("SPRINT_Rebinded", OnSprintPerformed, OnSprintCanceled);
             Subscribe("HEAD_NotRebinded", OnHeadPerformed, OnHeadCanceled);
         }
@@ -87,7 +87,7 @@ namespace SOLVERIO.EasyNodeDialogSystem.Samples
         private void OnDisable()
         {
             Unsubscribe("JUMP_Rebinded", OnJump);
-            UnsubscribeMove("MOVE_NotRebinded", OnBaseMovePerformed, OnBaseMoveCanceled);
+            Unsubscribe("MOVE_NotRebinded", OnBaseMovePerformed, OnBaseMoveCanceled);
             Unsubscribe("SPRINT_Rebinded", OnSprintPerformed, OnSprintCanceled);
             Unsubscribe("HEAD_NotRebinded", OnHeadPerformed, OnHeadCanceled);
         }
@@ -316,30 +316,6 @@ namespace SOLVERIO.EasyNodeDialogSystem.Samples
             }
 
             action.started -= handler;
-        }
-
-        private static void SubscribeMove(string actionName, Action<InputAction.CallbackContext> performed, Action<InputAction.CallbackContext> canceled)
-        {
-            InputAction action = PlayerState.GetAction(actionName);
-            if (action == null)
-            {
-                return;
-            }
-
-            action.performed += performed;
-            action.canceled += canceled;
-        }
-
-        private static void UnsubscribeMove(string actionName, Action<InputAction.CallbackContext> performed, Action<InputAction.CallbackContext> canceled)
-        {
-            InputAction action = PlayerState.GetAction(actionName);
-            if (action == null)
-            {
-                return;
-            }
-
-            action.performed -= performed;
-            action.canceled -= canceled;
         }
 
         private static void Subscribe(string actionName, Action<InputAction.CallbackContext> performed, Action<InputAction.CallbackContext> canceled)
