@@ -5,13 +5,11 @@ using UnityEngine.InputSystem;
 namespace SOLVERIO.EasyNodeDialogSystem.Samples
 {
     /// <summary>
-    /// Runs before default-order scripts, so PlayerState has its controls before they look up
-    /// actions.
-    /// </summary>
-    [DefaultExecutionOrder(-100)]
-    /// <summary>
     /// Движение, прыжок и мышь: действия из PlayerControls, те же подписки через PlayerState.GetAction (MOVE_NotRebinded, SPRINT_Rebinded, …).
     /// </summary>
+    // Runs before default-order scripts, so PlayerState has its controls before they look up
+    // actions.
+    [DefaultExecutionOrder(-100)]
     public class PlayerController : MonoBehaviour
     {
         PlayerControls _controls;
