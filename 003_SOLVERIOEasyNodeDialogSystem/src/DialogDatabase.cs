@@ -150,7 +150,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         public string[] GetStringVariableNames() => GetVariableNamesByType(ConditionVariableType.String);
     }
 
-    [System.Serializable]
+    [Serializable]
     public class VariableDefinition
     {
         public string variableName;
@@ -175,21 +175,21 @@ namespace SOLVERIO.EasyNodeDialogSystem
         }
     }
 
-    [System.Serializable]
+    [Serializable]
     public class CharacterGroup
     {
         public string characterName;
         public List<CharacterSprite> sprites = new List<CharacterSprite>();
     }
 
-    [System.Serializable]
+    [Serializable]
     public class CharacterSprite
     {
         public string spriteName;
         public Sprite sprite;
     }
 
-    [System.Serializable]
+    [Serializable]
     public class DialogEntry
     {
         [SerializeField, HideInInspector]
@@ -206,7 +206,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         public List<DialogNode> nodes;
     }
 
-    [System.Serializable]
+    [Serializable]
     public class DialogNode
     {
         public NodeType NodeType;
@@ -230,7 +230,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         }
     }
 
-    [System.Serializable]
+    [Serializable]
     public class StartNode
     {
         public string NextNodeId;
@@ -295,7 +295,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         string IDialogText.Text { get => Text; set => Text = value; }
     }
 
-    [System.Serializable]
+    [Serializable]
     public sealed class ChoiceText : IDialogText
     {
         [UnityEngine.Serialization.FormerlySerializedAs("LanguageCode")]
@@ -310,14 +310,14 @@ namespace SOLVERIO.EasyNodeDialogSystem
         public string Text { get => _text; set => _text = value; }
     }
 
-    [System.Serializable]
+    [Serializable]
     public class NameTranslation
     {
         public string languageCode;
         public string displayName;
     }
 
-    [System.Serializable]
+    [Serializable]
     public class CharacterNameColor
     {
         public string Name;
@@ -385,7 +385,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
             MissingDialogReferenceLabel = "";
         }
     }
-    [System.Serializable]
+    [Serializable]
     public class DialogCondition : DialogBlockData
     {
         public DialogReferenceState ReferenceState;
@@ -404,7 +404,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         public string StringValue;
     }
 
-    [System.Serializable]
+    [Serializable]
     public class ChoiceNode : DialogBlockData
     {
         public string NextNodeId;
@@ -421,7 +421,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         }
     }
 
-    [System.Serializable]
+    [Serializable]
     public class ChoiceConsequence : DialogBlockData
     {
         [UnityEngine.Serialization.FormerlySerializedAs("Operation")]
@@ -487,7 +487,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
             return result;
         }
     }
-    [System.Serializable]
+    [Serializable]
     public class ChoiceCondition : DialogBlockData
     {
         public DialogReferenceState ReferenceState;
@@ -565,7 +565,7 @@ namespace SOLVERIO.EasyNodeDialogSystem
         string Text { get; set; }
     }
 
-    [System.Serializable]
+    [Serializable]
     public enum NodeType
     {
         Start,
