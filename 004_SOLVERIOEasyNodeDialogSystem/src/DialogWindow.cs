@@ -538,8 +538,8 @@ namespace SOLVERIO.EasyNodeDialogSystem
                 // The label must not take raycasts, so clicks reach the button.
                 label.raycastTarget = false;
                 label.text = presentation.Text;
-                label.textWrappingMode = TMPro.TextWrappingModes.Normal;
-                label.overflowMode = TMPro.TextOverflowModes.Overflow;
+                label.textWrappingMode = TextWrappingModes.Normal;
+                label.overflowMode = TextOverflowModes.Overflow;
 
                 // Forces layout now so textInfo.lineCount reflects the new label text in this
                 // frame.
