@@ -5,7 +5,7 @@ namespace NORDERIA.Input
 {
     /// <summary>
     /// Traduce eventos raw de hardware en acciones semánticas de juego.
-    /// v0.1: usa Mouse.current directamente.
+    /// Usa Mouse.current directamente.
     /// </summary>
     public static class GameInput
     {
