@@ -34,8 +34,8 @@ namespace NORDERIA.Speak
         {
             // Looked up on every Execute, so nothing depends on AppRoot existing when this
             // component wakes.
-            var service = AppRoot.Exists
-                ? AppRoot.Instance.SpeakService as ISpeakService
+            ISpeakService service = AppRoot.Exists
+                ? AppRoot.Instance.SpeakService
                 : null;
 
             if (service == null)

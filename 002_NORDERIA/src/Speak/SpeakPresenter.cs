@@ -18,7 +18,7 @@ namespace NORDERIA.Speak
         private void Awake()
         {
             _service = AppRoot.Exists
-                ? AppRoot.Instance.SpeakService as ISpeakService
+                ? AppRoot.Instance.SpeakService
                 : null;
 
             if (_service == null)
