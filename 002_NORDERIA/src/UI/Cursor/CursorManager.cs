@@ -37,10 +37,10 @@ namespace NORDERIA.UI.Cursor
         // Modo item (drag&drop)
         private bool            _isItemMode;
         private Sprite          _itemIconSprite;
-        private UnityEngine.Texture2D _itemCursorTexture;
-        private UnityEngine.Texture2D _itemCursorTextureOn;
+        private Texture2D _itemCursorTexture;
+        private Texture2D _itemCursorTextureOn;
         private Vector2         _itemCursorHotspot;
-        private UnityEngine.CursorMode _itemCursorMode;
+        private CursorMode _itemCursorMode;
         private bool            _itemHoverAvailable;
         private CursorType      _cursorBeforeItemMode = CursorType.Action;
 
@@ -212,7 +212,7 @@ namespace NORDERIA.UI.Cursor
 
         // ── Modo Item (drag&drop) ────────────────────────────────────────────
 
-        public void EnterItemMode(Sprite icon, UnityEngine.Texture2D cursorTexture, UnityEngine.Texture2D cursorTextureOn, Vector2 hotspot, UnityEngine.CursorMode mode)
+        public void EnterItemMode(Sprite icon, Texture2D cursorTexture, Texture2D cursorTextureOn, Vector2 hotspot, CursorMode mode)
         {
             // A second EnterItemMode is ignored and keeps the first item's textures; ExitItemMode
             // must run first.
@@ -501,11 +501,11 @@ namespace NORDERIA.UI.Cursor
         {
             // Hotspot: usar el del CursorManager o defaults de CursorConfig.
             Vector2 hotspot = _itemCursorHotspot;
-            UnityEngine.CursorMode mode = _itemCursorMode;
+            CursorMode mode = _itemCursorMode;
 
             if (hotspot == Vector2.zero && _config.itemCursor != null)
                 hotspot = _config.itemCursor.hotspot;
-            if (mode == UnityEngine.CursorMode.Auto && _config.itemCursor != null)
+            if (mode == CursorMode.Auto && _config.itemCursor != null)
                 mode = _config.itemCursor.cursorMode;
 
             // 1) Item_On si hover sobre elemento válido y la textura está disponible.
@@ -544,7 +544,7 @@ namespace NORDERIA.UI.Cursor
         }
 
         /// <summary>Comprueba que la textura sea válida para usar como cursor.</summary>
-        private static bool IsValidCursorTexture(UnityEngine.Texture2D tex)
+        private static bool IsValidCursorTexture(Texture2D tex)
         {
             if (tex == null) return false;
             if (!tex.isReadable) return false;
