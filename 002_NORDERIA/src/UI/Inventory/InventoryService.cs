@@ -29,7 +29,7 @@ namespace NORDERIA.UI.Inventory
         [Header("Debug")]
         [SerializeField] private bool debugLogs;
         // Gestor de estado de la partida.
-        private NORDERIA.GameState.GameStateService _gameState;
+        private GameStateService _gameState;
 
         // === PROPIEDADES PÚBLICAS ===
         /// <summary>Catálogo de ítems (ScriptableObject). Puede referenciarse aquí o leerse de Resources en Initialize.</summary>
@@ -45,7 +45,7 @@ namespace NORDERIA.UI.Inventory
 
         // === MÉTODOS PÚBLICOS ===
         /// <summary>Inicializa el servicio con el gestor de estado y el catálogo de ítems.</summary>
-        public void Initialize(NORDERIA.GameState.GameStateService gameState)
+        public void Initialize(GameStateService gameState)
         {
             // On null, any earlier _gameState is kept and the catalog is not loaded.
             if (gameState == null)
