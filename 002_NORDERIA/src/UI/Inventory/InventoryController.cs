@@ -122,10 +122,10 @@ namespace NORDERIA.UI.Inventory
             // El panel estaba abierto antes de la transición.
             // Si había (o hay ahora) autocierre activo, se deja cerrado en la nueva escena;
             // si no, se reabre y se restaura su contenido.
-            ValueTuple<bool, float> autoCloseSettings = GetAutoCloseSettings();
+            var autoCloseSettings = GetAutoCloseSettings();
             // "Active" means enabled with a positive period, the same test
             // ScheduleAutoCloseIfEnabled applies.
-            bool hasActiveAutoClose = autoCloseSettings.Item1 && autoCloseSettings.Item2 > 0.0f;
+            bool hasActiveAutoClose = autoCloseSettings.autoClose && autoCloseSettings.seconds > 0.0f;
             if (hadAutoCloseBeforeSceneChange || hasActiveAutoClose)
             {
                 IsOpen = false;
@@ -157,8 +157,8 @@ namespace NORDERIA.UI.Inventory
             // This is read before the coroutines below are stopped, because stopping them nulls
             // this field.
             bool hadPendingAutoClose = _autoCloseRoutine != null;
-            ValueTuple<bool, float> autoCloseSettings = GetAutoCloseSettings();
-            bool hasActiveAutoClose = autoCloseSettings.Item1 && autoCloseSettings.Item2 > 0.0f;
+            var autoCloseSettings = GetAutoCloseSettings();
+            bool hasActiveAutoClose = autoCloseSettings.autoClose && autoCloseSettings.seconds > 0.0f;
             // The snapshot is written on every disable, not only on scene unload. Only the next
             // Start of an instance reads it.
             s_hasSceneTransitionSnapshot = true;
@@ -353,10 +353,10 @@ namespace NORDERIA.UI.Inventory
         public void RefreshAutoCloseSettings()
         {
             // The settings are read here only for the log. The scheduling call reads them again.
-            ValueTuple<bool, float> settings = GetAutoCloseSettings();
+            var settings = GetAutoCloseSettings();
             if (debugLogs)
             {
-                Debug.Log($"[InventoryController] Autocierre: autoClose={settings.Item1}, seconds={settings.Item2}.");
+                Debug.Log($"[InventoryController] Autocierre: autoClose={settings.autoClose}, seconds={settings.seconds}.");
             }
             ScheduleAutoCloseIfEnabled();
         }
@@ -375,9 +375,7 @@ namespace NORDERIA.UI.Inventory
             CancelAutoClose();
             if (!IsOpen) return;
             if (_inventoryService != null && !string.IsNullOrEmpty(_inventoryService.SelectedItemId)) return;
-            ValueTuple<bool, float> autoCloseSettings = GetAutoCloseSettings();
-            bool autoClose = autoCloseSettings.Item1;
-            float seconds = autoCloseSettings.Item2;
+            (bool autoClose, float seconds) = GetAutoCloseSettings();
             if (!autoClose || seconds <= 0f) return;
             _autoCloseRoutine = StartCoroutine(AutoCloseRoutine(seconds));
         }
@@ -395,9 +393,7 @@ namespace NORDERIA.UI.Inventory
             // The settings are read again so that a change of active friend during the wait can
             // cancel the close. The new period is not waited again; it only decides whether to
             // close.
-            ValueTuple<bool, float> autoCloseSettings = GetAutoCloseSettings();
-            bool autoClose = autoCloseSettings.Item1;
-            float retrySeconds = autoCloseSettings.Item2;
+            (bool autoClose, float retrySeconds) = GetAutoCloseSettings();
             if (!autoClose || retrySeconds <= 0f) yield break;
             // Close repeats the held-item check and returns without closing if an item is held.
             Close();
