@@ -27,7 +27,7 @@ namespace NORDERIA.Interactions
         [SerializeField] private LayerMask hotspotLayer;
         [SerializeField] private HotspotHoverLabel hoverLabel;
         [SerializeField] private MindBubble mindBubble;
-        [SerializeField] private NORDERIA.UI.ToastView toastView;
+        [SerializeField] private ToastView toastView;
 
         [Header("Controlador de Chaval (opcional)")]
         [SerializeField] private ClickToMoveController chavalController;
@@ -301,7 +301,7 @@ namespace NORDERIA.Interactions
 
             // The search includes inactive objects and covers the hotspot's own object as well as
             // its children.
-            var itemEvent = hotspot.GetComponentInChildren<NORDERIA.Interactions.UseItemOnHotspotEvent>(true);
+            var itemEvent = hotspot.GetComponentInChildren<UseItemOnHotspotEvent>(true);
             if (itemEvent == null)
             {
                 Debug.LogError($"[HotspotInput] El hotspot '{hotspot.name}' acepta '{itemId}' pero no tiene UseItemOnHotspotEvent. Revisa la configuración.", hotspot);
@@ -310,7 +310,7 @@ namespace NORDERIA.Interactions
 
             // This path has no walking, bubble, delay or cancellation. The event runs in the click
             // frame.
-            var ctx = new NORDERIA.Interactions.HotspotEventContext { Hotspot = hotspot, Cursor = CursorType.Item };
+            var ctx = new HotspotEventContext { Hotspot = hotspot, Cursor = CursorType.Item };
             itemEvent.Execute(ctx);
 
             if (debugLogs) Debug.Log($"[HotspotInput] UseItemOnHotspotEvent ejecutado en '{hotspot.name}' con '{itemId}'.", this);
