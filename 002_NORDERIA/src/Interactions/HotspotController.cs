@@ -65,10 +65,10 @@ namespace NORDERIA.Interactions
         [SerializeField] private float talkDelay;
 
         [Header("LEGACY — Migrar a IHotspotEvent")]
-        [System.Obsolete("Usar actionEventBehaviour / IHotspotEvent. Se eliminará en Fase 8.")]
+        [System.Obsolete("Usar actionEventBehaviour / IHotspotEvent. Se eliminará.")]
         [SerializeField] private HotspotSceneLink sceneLink;
 
-        [System.Obsolete("Usar actionEventBehaviour / IHotspotEvent. Se eliminará en Fase 8.")]
+        [System.Obsolete("Usar actionEventBehaviour / IHotspotEvent. Se eliminará.")]
         [SerializeField] private UnityEvent onInteract;
 
         [Header("References")]
@@ -109,7 +109,7 @@ namespace NORDERIA.Interactions
 
         public IReadOnlyList<string> AcceptsItemIds => acceptsItemIds;
 
-        [System.Obsolete("Usar GetInteraction(CursorType). Se eliminará en Fase 8.")]
+        [System.Obsolete("Usar GetInteraction(CursorType). Se eliminará.")]
         public HotspotSceneLink SceneLink => sceneLink;
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace NORDERIA.Interactions
             (sceneLink != null && sceneLink.isActiveAndEnabled) ||
             (onInteract is not null && onInteract.GetPersistentEventCount() > 0);
 
-        [System.Obsolete("Usar HasLegacyEvent. Se eliminará en Fase 8.")]
+        [System.Obsolete("Usar HasLegacyEvent. Se eliminará.")]
         public bool HasLinkedEvent => HasLegacyEvent;
 
         public float DescriptionDelay => descriptionDelay;

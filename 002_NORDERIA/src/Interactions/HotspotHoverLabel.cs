@@ -5,7 +5,7 @@ using UnityEngine.UI;
 namespace NORDERIA.Interactions
 {
     /// Etiqueta visual que aparece junto al cursor cuando pasa por encima
-    /// de un hotspot por el que se puede pasar (Fase: dinamic-world-cursor).
+    /// de un hotspot por el que se puede pasar.
     ///
     /// Lógica minimalista: muestra el texto pasado en Show(), posicionado
     /// un poco por encima-derecha del cursor, con límites dentro del Canvas.

@@ -7,8 +7,7 @@ using NORDERIA.UI.Inventory;
 
 namespace NORDERIA.Interactions
 {
-    /// Evento de hotspot que hace que Chaval coja un ítem del mundo
-    /// (Fase: ítem hotspot world-pick).
+    /// Evento de hotspot que hace que Chaval coja un ítem del mundo.
     ///
     /// Flujo:
     /// 1) Si useCommentBeforePick → Chaval "piensa" el comentario antes de coger.

@@ -7,7 +7,7 @@ using NORDERIA.UI.Inventory;
 namespace NORDERIA.Interactions
 {
     /// Evento de hotspot que dispara efectos al usar un ítem del inventario
-    /// sobre ese hotspot (Fase 3: sistema de ítems mínimo).
+    /// sobre ese hotspot.
     ///
     /// Flujo:
     /// 1) Lee el ítem seleccionado de InventoryService.SelectedItemId.
