@@ -129,10 +129,10 @@ namespace NORDERIA.Interactions
         {
             // X limits keep the full width inside the margins for any horizontal pivot. Example:
             // xMin -960, xMax 960, margin 20, width 300, pivot.x 0.5 gives x from -790 to 790.
-            Rect canvasRectWorld = canvasRect.rect;
+            Rect canvasLocalRect = canvasRect.rect;
 
-            float minX = canvasRectWorld.xMin + edgeMargin + size.x * pivot.x;
-            float maxX = canvasRectWorld.xMax - edgeMargin - size.x * (1f - pivot.x);
+            float minX = canvasLocalRect.xMin + edgeMargin + size.x * pivot.x;
+            float maxX = canvasLocalRect.xMax - edgeMargin - size.x * (1f - pivot.x);
             float minY, maxY;
 
             // A bottom pivot reserves the bubble height above the anchor. A top pivot reserves it
@@ -140,20 +140,20 @@ namespace NORDERIA.Interactions
             if (pivot.y < 0.5f)
             {
                 // La burbuja crece hacia arriba desde el ancla
-                minY = canvasRectWorld.yMin + edgeMargin;
-                maxY = canvasRectWorld.yMax - edgeMargin - size.y;
+                minY = canvasLocalRect.yMin + edgeMargin;
+                maxY = canvasLocalRect.yMax - edgeMargin - size.y;
             }
             else
             {
                 // La burbuja crece hacia abajo desde el ancla
-                minY = canvasRectWorld.yMin + edgeMargin + size.y;
-                maxY = canvasRectWorld.yMax - edgeMargin;
+                minY = canvasLocalRect.yMin + edgeMargin + size.y;
+                maxY = canvasLocalRect.yMax - edgeMargin;
             }
 
             // When the bubble is larger than the canvas minus the margins, min exceeds max. In
             // that case it is centred instead of clamped to an inverted range.
-            float x = minX <= maxX ? Mathf.Clamp(desired.x, minX, maxX) : canvasRectWorld.center.x;
-            float y = minY <= maxY ? Mathf.Clamp(desired.y, minY, maxY) : canvasRectWorld.center.y;
+            float x = minX <= maxX ? Mathf.Clamp(desired.x, minX, maxX) : canvasLocalRect.center.x;
+            float y = minY <= maxY ? Mathf.Clamp(desired.y, minY, maxY) : canvasLocalRect.center.y;
 
             return new Vector2(x, y);
         }
