@@ -26,7 +26,7 @@ namespace NORDERIA.Save
 
             string friendId = appRoot.Friends.ActiveFriendId;
             int slotNumber = appRoot.Friends.ActiveSaveSlot;
-            string currentScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+            string currentScene = SceneManager.GetActiveScene().name;
 
             SaveResult result = appRoot.Save.RequestAutoSave(friendId, slotNumber, currentScene);
 
@@ -48,8 +48,8 @@ namespace NORDERIA.Save
                 return;
             }
 
-            var msgData = appRoot.Messages;
-            if (msgData == null)
+            var messages = appRoot.Messages;
+            if (messages == null)
             {
                 Debug.LogWarning("[SaveHotkeysHandler] MessagesData no disponible. No se puede componer el mensaje del toast.");
                 return;
@@ -57,9 +57,9 @@ namespace NORDERIA.Save
 
             string text = result switch
             {
-                SaveResult.Success => msgData.saveSuccessMessage,
-                SaveResult.SlotCorrupted => msgData.saveCorruptedMessage,
-                _ => msgData.saveFailMessage,
+                SaveResult.Success => messages.saveSuccessMessage,
+                SaveResult.SlotCorrupted => messages.saveCorruptedMessage,
+                _ => messages.saveFailMessage,
             };
 
             if (!string.IsNullOrEmpty(text))
@@ -75,7 +75,7 @@ namespace NORDERIA.Save
         /// </summary>
         public bool CanSave()
         {
-            string currentScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+            string currentScene = SceneManager.GetActiveScene().name;
             if (currentScene == "Bootstrap" || currentScene == "MainMenu")
             {
                 return false;
