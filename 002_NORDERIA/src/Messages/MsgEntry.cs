@@ -17,7 +17,7 @@ namespace NORDERIA.Messages
         [TextArea(2, 5)]
         public string text;
 
-        [Tooltip("Canal del mensaje. Clasificación para Fase 5+. Sin lógica en Fase 4.")]
+        [Tooltip("Canal del mensaje. Clasificación, sin lógica.")]
         public MessageChannel channel;
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace NORDERIA.Friends.UI
     /// FriendColumnController (hijo del prefab Popup_Friends); este controlador
     /// las orquesta.
     ///
-    /// Decisiones locked:
+    /// Decisiones:
     ///   - No usa localización: strings fijos del GlobalMessages vía MessagesData
     ///     (campos friendServiceUnavailable, friendsNoneFeedback,
     ///     friendsPresentFeedback).
