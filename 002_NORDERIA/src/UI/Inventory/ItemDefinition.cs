@@ -16,9 +16,9 @@ namespace NORDERIA.UI.Inventory
         [SerializeField] private string displayName;
 
         [Header("Presentación")]
-        [Tooltip("Icono del ítem (Image en el ItemSlot). Debe guardarse como Simple/Single en el Project (REG-50).")]
+        [Tooltip("Icono del ítem (Image en el ItemSlot). Debe guardarse como Simple/Single en el Project.")]
         [SerializeField] private Sprite icon;
-        [Tooltip("Descripción del ítem (para inspeccionar, Fase 5+).")]
+        [Tooltip("Descripción del ítem (para inspeccionar).")]
         [TextArea(2, 5)][SerializeField] private string description;
 
         [Header("Textos de interacción (Chaval)")]
